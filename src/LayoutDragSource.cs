@@ -1,0 +1,28 @@
+namespace TeltaTro.MelsaNex.Controls.Layout
+{
+    /// <summary>
+    /// Drag source enumeration for dragging into the layout window
+    /// </summary>
+    public enum LayoutDragSource
+    {
+        /// <summary>
+        /// Unsupported drag source.
+        /// </summary>
+        NotSupported = -1,
+
+        /// <summary>
+        /// TeltaTro Pro Window Workspace
+        /// </summary>
+        TeltaTroWindowWorkspace = 0,
+
+        /// <summary>
+        /// Table list (Tables Pane).
+        /// </summary>
+        TableList = 1,
+
+        /// <summary>
+        /// Layers Pane (Map Layer Control)
+        /// </summary>
+        LayerControl = 2
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Media;
+
+namespace TeltaTro.MelsaNex.Controls.Layout
+{
+    /// <summary>
+    /// A struct, so assignment copies every field, and an unset LineSpacing field reads as Single.
+    /// </summary>
+    public struct TextFrameAttributes
+    {
+        public string FontFamily;
+        public double Size;
+        public bool Italic;
+        public bool Bold;
+        public Color ForegroundColor;
+        public System.Windows.TextAlignment TextAlignment;
+        public LineSpacing LineSpacing;
+    }
+}
