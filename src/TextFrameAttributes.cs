@@ -14,5 +14,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         public Color ForegroundColor;
         public System.Windows.TextAlignment TextAlignment;
         public LineSpacing LineSpacing;
+        public Color BackColor;
+        public bool Underline;
+        public bool AllCaps;
+        public bool Expanded;
+        public bool Halo;
+        public bool Opaque;
     }
 }

@@ -316,7 +316,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     case LineSpacing.Single:
                         return FontSize * FontFamily.LineSpacing;
-                    case LineSpacing.OneAndHalf:
+                    case LineSpacing.OnePointFive:
                         return FontSize * 1.5 * FontFamily.LineSpacing;
                     default:
                         return FontSize * 2 * FontFamily.LineSpacing;

@@ -7,6 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
 using TeltaTro.MelsaNex.Controls.Layout;
+using TeltaTro.MelsaNex.Base;
+using TeltaTro.MelsaNex.Interop;
 
 namespace TeltaTro.MelsaNex.Controllers
 {
@@ -47,7 +49,7 @@ namespace TeltaTro.MelsaNex.Controllers
         /// from specified frame id
         /// <param name="frameId">Frame Id of removed frame</param>
         /// </summary>
-        void NotifyFrameRemoved(Int32 frameId);
+        void NotifyFrameRemoved(Int32 frameId, int pageIndex, string uniqueFrameId);
 
         /// <summary>
         /// Notifies the controller that a frame has been modified
@@ -59,7 +61,9 @@ namespace TeltaTro.MelsaNex.Controllers
         /// Notifies the Controller that the text in a text frame has changed its font
         /// </summary>
         /// <param name="frameId">Index of modified frame</param>
-        void NotifyTextFrameFontChanged(Int32 frameId);
+        /// <param name="pageIndex">Index of the page holding the frame</param>
+        /// <param name="uniqueFrameId">Unique id of the frame</param>
+        void NotifyTextFrameFontChanged(Int32 frameId, int pageIndex, string uniqueFrameId);
 
         /// <summary>
         /// Notifies the controller that the selection has changed.
@@ -420,7 +424,7 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <summary>
         /// Brings up the Line/Border Properties dialog for the selected Frames
         /// </summary>
-        void ShowFrameStyleDialog(List<DesignerItem> designerItems);
+        void ShowFrameStyleDialog(List<DesignerItem> designerItems, bool isLinear);
 
         /// <summary>
         /// Adds legends to newly added map frames or existing map frames without legends
@@ -552,5 +556,270 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <param name="strName">File name</param>
         /// <returns>Converted file name according to the workspace directory</returns>
         string ConvertNameForWorkspace(string strName);
+
+        /// <summary>
+        /// Evaluates a MapBasic expression and returns its value as text.
+        /// </summary>
+        string EvalMapBasicCommand(string mbExpression, bool bReportErrors, bool bNoPost = false);
+
+        /// <summary>
+        /// Path of the user's smart text alias file.
+        /// </summary>
+        string SmartTextUserAliasFile { get; }
+
+        /// <summary>
+        /// Shows a notification message for the given number of milliseconds.
+        /// </summary>
+        void ShowNotification(string message, int milliseconds, bool isWarning);
+
+        /// <summary>
+        /// Makes the frame the context of smart text evaluation.
+        /// </summary>
+        void SetFrameContext(IFrame frame);
+
+        /// <summary>
+        /// Clears the smart text evaluation context set by SetFrameContext.
+        /// </summary>
+        void ClearFrameContext();
+
+        /// <summary>
+        /// Opens an undo group for a frame change of the given type.
+        /// </summary>
+        void BeginFrameChangeGroup(DesignerCanvasPropertyChangingType changeType);
+
+        /// <summary>
+        /// Closes the undo group opened by BeginFrameChangeGroup; cancelGroupEvent drops it when nothing changed.
+        /// </summary>
+        void EndFrameChangeGroup(bool cancelGroupEvent);
+
+        /// <summary>
+        /// Registers a text frame in the open undo group.
+        /// </summary>
+        void AddTextFrameToUndoGroup(TextFrameControl textFrame, DesignerCanvasPropertyChangingType changeType);
+
+        /// <summary>
+        /// Updates the enabled state of the host's undo and redo commands.
+        /// </summary>
+        void UpdateUndoRedoEnabledState();
+
+        /// <summary>
+        /// Index of the current layout page.
+        /// </summary>
+        int GetCurrentPageIndex();
+
+        /// <summary>
+        /// Whether the host may change the undo buttons' state.
+        /// </summary>
+        bool UpdateUndoButtons { get; set; }
+
+        /// <summary>
+        /// Whether a workspace is being loaded.
+        /// </summary>
+        bool WorkspaceLoading { get; }
+
+        /// <summary>
+        /// Licence check of a host command; false when the command is not licensed.
+        /// </summary>
+        bool IsCommandLicensed(int commandId);
+
+        /// <summary>
+        /// Licence check of a feature; false when the feature is not licensed.
+        /// </summary>
+        bool IsFeatureLicensed(string featureName);
+
+        /// <summary>
+        /// Licence check of a UI control; false when the control is not licensed.
+        /// </summary>
+        bool IsUIControlLicensed(string controlName);
+
+        /// <summary>
+        /// MapBasic window id of the layout window.
+        /// </summary>
+        int LayoutWindow();
+
+        /// <summary>
+        /// Controller of the layout options dialog.
+        /// </summary>
+        IDialogController LayoutOptionsDialogController { get; }
+
+        /// <summary>
+        /// Handle of the window that owns the host's dialogs.
+        /// </summary>
+        IntPtr GetDialogOwner();
+
+        /// <summary>
+        /// Smoothing of lines and borders in the layout.
+        /// </summary>
+        EdgeMode GetLayoutEdgeMode();
+
+        /// <summary>
+        /// Smoothing of images in the layout.
+        /// </summary>
+        BitmapScalingMode GetLayoutBitmapScalingMode();
+
+        /// <summary>
+        /// Serializes the frame at itemIndex of page pageIndex into blob.
+        /// </summary>
+        void CreateLayoutFramesBlob(int itemIndex, int pageIndex, LayoutFramesBlobWrapper blob);
+
+        /// <summary>
+        /// Restores the frames serialized in blob; true on success.
+        /// </summary>
+        bool DeserializeLayoutFramesBlob(LayoutFramesBlobWrapper blob);
+
+        /// <summary>
+        /// Notifies the controller that a frame has been moved.
+        /// </summary>
+        void NotifyFrameMoved(IFrame frame);
+
+        /// <summary>
+        /// Notifies the controller that a frame has been resized.
+        /// </summary>
+        void NotifyFrameResized(IFrame frame);
+
+        /// <summary>
+        /// Notifies the controller of a mouse button press on a frame.
+        /// </summary>
+        void NotifyFrameMouseDown(IFrame frame);
+
+        /// <summary>
+        /// Notifies the controller of a mouse button release on a frame.
+        /// </summary>
+        void NotifyFrameMouseUp(IFrame frame);
+
+        /// <summary>
+        /// Notifies the controller of a double click on a frame.
+        /// </summary>
+        void NotifyFrameMouseDoubleClicked(IFrame frame);
+
+        /// <summary>
+        /// Notifies the controller of a key press on a frame.
+        /// </summary>
+        void NotifyFrameKeyDown(IFrame frame, KeyEventArgs e);
+
+        /// <summary>
+        /// Notifies the controller of a key release on a frame.
+        /// </summary>
+        void NotifyFrameKeyUp(IFrame frame, KeyEventArgs e);
+
+        /// <summary>
+        /// Notifies the controller that the contents of a frame are removed; isUndoable tells whether the removal can be undone.
+        /// </summary>
+        void NotifyFrameContentsRemove(int itemNum, int pageIndex, string uniqueFrameId, bool isUndoable);
+
+        /// <summary>
+        /// Notifies the controller that the properties of a symbol frame have changed.
+        /// </summary>
+        void NotifySymbolFramePropertiesChanged(ISymbolFrameControl symbolFrame);
+
+        /// <summary>
+        /// Adds a symbol frame with the current symbol at x, y (inches); null when none is added.
+        /// </summary>
+        DesignerItem AddCurrentSymbol(double x, double y, int index);
+
+        /// <summary>
+        /// The current symbol style.
+        /// </summary>
+        SymbolProperties GetCurrentSymbolProperties();
+
+        /// <summary>
+        /// Sets the current symbol style.
+        /// </summary>
+        void SetCurrentSymbol(SymbolProperties symbolProperties);
+
+        /// <summary>
+        /// Shows the symbol style dialog for a symbol; true when the user accepts it.
+        /// </summary>
+        bool ShowSymbolDialog(ref object symbolProperties, bool isEdit);
+
+        /// <summary>
+        /// Shows the symbol style dialog for the given symbol frames.
+        /// </summary>
+        void ShowSymbolDialog(List<DesignerItem> symbolItems);
+
+        /// <summary>
+        /// Draws a symbol into swatchDrawing with its size; true on success.
+        /// </summary>
+        bool GetSymbolDrawing(SymbolProperties symbolProperties, ref SwatchDrawing swatchDrawing, ref int width, ref int height);
+
+        /// <summary>
+        /// Rotates the symbol of a symbol frame to the given angle; true on success.
+        /// </summary>
+        bool SetSymbolAngle(DesignerItem designerItem, double angle);
+
+        /// <summary>
+        /// The current background brush for new closed shapes.
+        /// </summary>
+        WpfBrush GetCurrentBackgroundBrush();
+
+        /// <summary>
+        /// The current border pen for new shapes.
+        /// </summary>
+        WpfPen GetCurrentBorderWpfPen();
+
+        /// <summary>
+        /// Brush of a MapBasic brush clause.
+        /// </summary>
+        WpfBrush GetWpfBrushFromMbBrushString(string brushClause);
+
+        /// <summary>
+        /// Pen of a MapBasic pen clause.
+        /// </summary>
+        WpfPen GetWpfPenFromMbPenString(string penClause);
+
+        /// <summary>
+        /// Whether removing the frame at frameId of page pageIndex can be undone.
+        /// </summary>
+        bool CanUndoFrameRemoval(int frameId, int pageIndex);
+
+        /// <summary>
+        /// Whether adding a map or browser frame at frameIndex of page pageIndex can be undone.
+        /// </summary>
+        bool CanUndoMapOrBrowserFrame(int frameIndex, int pageIndex);
+
+        /// <summary>
+        /// Runs a clipboard operation on the layout.
+        /// </summary>
+        void ExecuteClipboardOperation(ClipboardOperation operation);
+
+        /// <summary>
+        /// The layout page number of a frame window; null when unknown.
+        /// </summary>
+        int? GetPageNumberForWindow(IntPtr frameWin);
+
+        /// <summary>
+        /// Gets the item number of the selected empty frame; false when none is selected.
+        /// </summary>
+        bool GetSelectedEmptyFrame(ref int itemNum);
+
+        /// <summary>
+        /// MapBasic window id of a window.
+        /// </summary>
+        int MapBasicWindowIdFromWindow(UIntPtr win);
+
+        /// <summary>
+        /// Selects the last count items of page pageIndex.
+        /// </summary>
+        void SelectLastNItems(int count, int pageIndex);
+
+        /// <summary>
+        /// Removes the legend frame at itemNum of page pageIndex.
+        /// </summary>
+        void RemoveLegendFrame(int itemNum, int pageIndex);
+
+        /// <summary>
+        /// Whether a single click deactivates an active frame.
+        /// </summary>
+        bool GetManagedPrefsEnableSingleClickDeactivation();
+
+        /// <summary>
+        /// Suspends or resumes the workspace dirty events.
+        /// </summary>
+        void SuspendWorkspaceDirtyEvents(bool suspend);
+
+        /// <summary>
+        /// Redraws the layout without recomputing its contents.
+        /// </summary>
+        void QuickRefresh();
     }
 }
