@@ -3,7 +3,6 @@ using System.Text;
 using System.Windows.Data;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controllers;
-using landetia.Properties;
 
 namespace TeltaTro.MelsaNex.Controls.Layout
 {
@@ -12,7 +11,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
     /// </summary>
     public partial class EmptyFrameControl : BasicFrameControl, IFrame
     {
-        private readonly string _defaultFrameName = Resources.Layout_EmptyFrame_DefaultText;
+        private readonly string _defaultFrameName = miui.Properties.Resources.Layout_EmptyFrame_DefaultText;
 
         public ILayoutController Controller { get; protected set; }
 

@@ -146,7 +146,7 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <param name="penWidth">The Pen Width value in TeltaTro units</param>
         /// <param name="dpi">The display resolution</param>
         /// <returns>Width in WPF pixels</returns>
-        double PenWidthToWpfPixels(short penWidth, double dpi);
+        double PenWidthToWpfPixels(short penWidth, double dpi = 96.0);
 
         /// <summary>
         /// Helper to convert pen width from WPF (1/96ths of an inch) to TeltaTro (1/72th of an inch) units

@@ -40,6 +40,16 @@ namespace TeltaTro.MelsaNex.Controls
 
         }
 
+        /// <summary>
+        /// Properties of a frame on a page whose canvas starts at minCoordInches, so X1 and Y1 may
+        /// go down to that minimum.
+        /// </summary>
+        public LayoutFrameProperties(System.Windows.Point minCoordInches) : this()
+        {
+            _canvasMinimumX = minCoordInches.X;
+            _canvasMinimumY = minCoordInches.Y;
+        }
+
         #region PaperUnitType
 
         private short _paperUnitType;
@@ -590,6 +600,76 @@ namespace TeltaTro.MelsaNex.Controls
                 result = string.Format(" Name \"{0}\"",controller != null ? controller.ConvertNameForWorkspace(Name) : Name);
             }
             return result;
+        }
+
+        #endregion
+
+        #region Center
+
+        private double? _centerX;
+        /// <summary>
+        /// Centre of the frame; until it is set, computed from X1 and Width.
+        /// </summary>
+        public double CenterX
+        {
+            get { return _centerX ?? X1 + Width / 2; }
+            set { _centerX = value; NotifyPropertyChanged("CenterX"); }
+        }
+
+        private double? _centerY;
+        /// <summary>
+        /// Centre of the frame; until it is set, computed from Y1 and Height.
+        /// </summary>
+        public double CenterY
+        {
+            get { return _centerY ?? Y1 + Height / 2; }
+            set { _centerY = value; NotifyPropertyChanged("CenterY"); }
+        }
+
+        #endregion
+
+        #region Pen, Brush, LineType, WorkspaceVersion, Metadata
+
+        private WpfPen _borderPen;
+        public WpfPen BorderPen
+        {
+            get { return _borderPen; }
+            set { _borderPen = value; NotifyPropertyChanged("BorderPen"); }
+        }
+
+        private WpfBrush _backgroundBrush;
+        public WpfBrush BackgroundBrush
+        {
+            get { return _backgroundBrush; }
+            set { _backgroundBrush = value; NotifyPropertyChanged("BackgroundBrush"); }
+        }
+
+        /// <summary>
+        /// Direction of a straight line frame.
+        /// </summary>
+        public enum BasicLineType { None, Horizontal, Vertical, Diagonal }
+
+        public BasicLineType LineType { get; set; }
+
+        /// <summary>
+        /// Oldest workspace version that can hold the frame.
+        /// </summary>
+        public WorkspaceVersionType WorkspaceVersion { get; set; }
+
+        /// <summary>
+        /// Key/value data kept with the frame's designer item.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, string> Metadata { get; set; }
+
+        /// <summary>
+        /// A name that matches the empty frame's default text in any letter case takes the default
+        /// text's own spelling, which EmptyFrameControl then leaves out of the Name clause.
+        /// </summary>
+        public void CheckEmptyFrameDefaultName()
+        {
+            var defaultName = miui.Properties.Resources.Layout_EmptyFrame_DefaultText;
+            if (string.Equals(Name, defaultName, StringComparison.CurrentCultureIgnoreCase))
+                Name = defaultName;
         }
 
         #endregion
