@@ -1,4 +1,3 @@
-using TeltaTro.Geometry;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controllers;
 using TeltaTro.MelsaNex.Dialogs;

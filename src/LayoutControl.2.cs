@@ -8,11 +8,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TeltaTro.MelsaNex.Configuration;
 using TeltaTro.MelsaNex.Controllers;
-using TeltaTro.MelsaNex.Controls.DesignerCanvas;
+using static TeltaTro.MelsaNex.Controls.DesignerCanvas;
 using TeltaTro.MelsaNex.Controls.Layout.UndoRedo;
-using TeltaTro.MelsaNex.Extensions;
 using TeltaTro.MelsaNex.UndoRedo;
 using Action = System.Action;
 
@@ -332,7 +330,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/// </summary>
 		/// <param name="frameIndex"></param>
 		/// <returns></returns>
-		int ValidFrameInsertionIndex(int frameIndex)
+		int ValidFrameInsertionIndex(int frameIndex = -1)
 		{
 			// A negative index stands for the last frame on the current page. For example, -1 on a
 			// page with 5 frames gives 4.
@@ -890,7 +888,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/// <param name="propertyChangingType"></param>
 		/// <param name="currentLayoutFrameProperties"></param>
 		/// <param name="currentSymbolProperties"></param>
-		public void AddFramePropertiesActionToUndoRedoStack(DesignerItem item, DesignerCanvasPropertyChangingType propertyChangingType, LayoutFrameProperties currentLayoutFrameProperties, SymbolProperties currentSymbolProperties)
+		public void AddFramePropertiesActionToUndoRedoStack(DesignerItem item, DesignerCanvasPropertyChangingType propertyChangingType, LayoutFrameProperties currentLayoutFrameProperties = null, SymbolProperties currentSymbolProperties = null)
 		{
 			if (UndoRedoStack == null || item == null)
 				return;

@@ -12,15 +12,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
    using System.Windows.Input;
    using System.Windows.Media;
 
-   using mibase;
 
    using TeltaTro.MelsaNex.Base;
    using TeltaTro.MelsaNex.Controllers;
-   using TeltaTro.MelsaNex.Core;
-   using TeltaTro.MelsaNex.Drawing;
-   using TeltaTro.MelsaNex.Lib.ReachUI;
-   using TeltaTro.MelsaNex.MiScript.Data;
    using TeltaTro.MelsaNex.UndoRedo;
+   using TeltaTro.MelsaNex.Layout;
 
    #region interfaces
 

@@ -9,13 +9,9 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using TeltaTro.Engine;
-using TeltaTro.Windows.Dialogs;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controls;
 using TeltaTro.MelsaNex.Interop;
-using TeltaTro.MelsaNex.Layout.LayoutWindowProps;
-using TeltaTro.MelsaNex.PdfPrinter;
 #if MELSANEX
 using Miui = TeltaTro.Wpf.Miui;
 #endif
@@ -453,14 +449,14 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             {
                 if (e.Data.GetDataPresent(MiWindowWorkspaceU))
                 {
-                    return LayoutDragSource.MapWindow;
+                    return LayoutDragSource.TeltaTroWindowWorkspace;
                 }
                 if (e.Data.GetDataPresent(MiWindowWorkspace))
                 {
                     return LayoutDragSource.MapWindowAnsi;
                 }
             }
-            return LayoutDragSource.Unknown;
+            return LayoutDragSource.NotSupported;
         }
 
         protected override void OnDrop(DragEventArgs e)
@@ -471,11 +467,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             LayoutDragSource src = IsDropSourceSupported(e);
             string sInfo = null;
-            if (src != LayoutDragSource.Unknown)
+            if (src != LayoutDragSource.NotSupported)
             {
                 Point pt = e.GetPosition(CurrentPage.LayoutCanvas);
 
-                if (src == LayoutDragSource.MapWindow)
+                if (src == LayoutDragSource.TeltaTroWindowWorkspace)
                 {
                     MemoryStream sr = e.Data.GetData(MiWindowWorkspaceU) as MemoryStream;
                     if (sr != null)
@@ -515,7 +511,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             base.OnDragOver(e);
 
-            if (IsDropSourceSupported(e) == LayoutDragSource.Unknown)
+            if (IsDropSourceSupported(e) == LayoutDragSource.NotSupported)
             {
                 //not supported.
                 e.Effects = DragDropEffects.None;

@@ -10,16 +10,9 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Xps.Serialization;
 using TeltaTro.MiPlan.Base;
-using TeltaTro.MiPlan.Base.Globalization;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controls;
-using TeltaTro.General.UndoRedoDataStructure;
-using TeltaTro.General.UndoRedoDataStructure.DataStructures;
-using TeltaTro.MiPlan.ApplicationServices;
-using TeltaTro.MiPlan.UI.Runtime;
-using TeltaTro.WindowsInterop;
 
-using TeltaTro.MiPlan.Base.LicenseMgmt;
 using GridUnit = TeltaTro.MelsaNex.Controls.GridSizeHelper.GridUnit;
 
 namespace TeltaTro.MelsaNex.Controls.Layout
@@ -62,21 +55,20 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             short lsSingle;
             short lsDouble;
-            short lsMixed;
+            short lsOnePointFive;
 
-            CurrentPage.GetSelectedTextFramesLineSpacing(out lsSingle, out lsDouble, out lsMixed);
+            CurrentPage.GetSelectedTextFramesLineSpacing(out lsSingle, out lsOnePointFive, out lsDouble);
 
             // The three outputs are counts. Only when their sum is exactly 1 is a single state
-            // reported, and that includes Mixed when only lsMixed is 1. No selection or
-            // conflicting results clear the property to null.
-            if (1 == (lsSingle + lsDouble + lsMixed))
+            // reported. No selection or mixed spacings clear the property to null.
+            if (1 == (lsSingle + lsDouble + lsOnePointFive))
             {
                 if (1 == lsSingle)
                     TextLineSpacing = LineSpacing.Single;
                 else if (1 == lsDouble)
                     TextLineSpacing = LineSpacing.Double;
                 else
-                    TextLineSpacing = LineSpacing.Mixed;
+                    TextLineSpacing = LineSpacing.OnePointFive;
             }
             else
             {
@@ -1246,7 +1238,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             }
 
             // Distribute the selected items.
-            CurrentPage.DistributeSelectedItem(DistributeHow.Horizontally, to);
+            CurrentPage.DistributeSelectedItem(DistributeHow.Horizontal, to);
         }
 
         /// <summary>
@@ -1285,7 +1277,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             }
 
             // Distribute the selected items.
-            CurrentPage.DistributeSelectedItem(DistributeHow.Vertically, to);
+            CurrentPage.DistributeSelectedItem(DistributeHow.Vertical, to);
         }
         #endregion Context menus
 

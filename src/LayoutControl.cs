@@ -14,10 +14,8 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controllers;
-using TeltaTro.MelsaNex.Controls.Layout.Interop;
 using TeltaTro.MelsaNex.Controls.Layout.Properties;
 using TeltaTro.MelsaNex.Controls.Layout.UndoRedo;
-using TeltaTro.MelsaNex.LogHelper;
 using TeltaTro.MelsaNex.UndoRedo;
 
 namespace TeltaTro.MelsaNex.Controls.Layout
@@ -25,10 +23,6 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 	public partial class LayoutControl : UserControl, ILayoutView, IFrameMovement, INotifyPropertyChanged, ILegendDesignerView, ILayoutCommand, IDisposable, IDesignerControl
 	{
 		private RelayCommand _addLegendsCommand;
-		private RelayCommand _refreshLegendsCommand;
-		private RelayCommand _legendFrameProperties;
-		private RelayCommand _modifyThematicCommand;
-		private RelayCommand _quickRefreshCommand;
 
 		/// <summary>
 		/// -1 marks an id that does not exist, and AddItem uses it to mean appending at the end.
@@ -212,23 +206,6 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		private RelayCommand _redoCommand;
 
 		private bool _focusPending;
-
-		internal LayoutControl Layout;
-		internal DockPanel DockPanel;
-		internal Border StatusBarBorder;
-		internal StackPanel StatusBarMessagePanel;
-		internal TextBlock StatusBarMessageText;
-		internal StackPanel PagingStackPanel;
-		internal PagingControl PageControl;
-		internal Button AddPageButton;
-		internal Button DeletePageButton;
-		internal StackPanel ZoomingStackPanel;
-		internal ZoomControl ZoomControl;
-		internal Button FitInWindowButton;
-		internal Grid DockPanelPage;
-		internal ScrollViewer ThumbnailScrollViewer;
-		internal ListBox PageThumbnails;
-		internal Border LayoutCanvasBorder;
 
 		//Retrieves the designerItem from the item index on that page layout
 		public DesignerItem GetDesignerItem(int itemNum, int layoutPageIndex)

@@ -1,14 +1,7 @@
-using TeltaTro.MelsaNex.Api;
-using TeltaTro.MelsaNex.Apps;
 using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controllers;
 using TeltaTro.MelsaNex.Controls.Layout.Properties;
 using TeltaTro.MelsaNex.Interop;
-using TeltaTro.MelsaNex.Utils;
-using TeltaTro.MelsaNex.Windows;
-using TeltaTro.MelsaNex.Windows.LegendDesigner;
-using TeltaTro.Windows.Dialogs;
-using TeltaTro.Windows.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

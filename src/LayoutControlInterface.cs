@@ -369,9 +369,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
                 // Both canvas limits come from one controller value, converted from WPF pixels to
                 // inches.
-                layoutFrameProperties.MaxCanvasXCoord =
+                layoutFrameProperties.MaxCanvasXCord =
                     WpfHelper.WpfPixelsToInches(Controller.GetMaxPositionOfEmbeddedWindow());
-                layoutFrameProperties.MaxCanvasYCoord =
+                layoutFrameProperties.MaxCanvasYCord =
                     WpfHelper.WpfPixelsToInches(Controller.GetMaxPositionOfEmbeddedWindow());
 
                 layoutFrameProperties.Name = designerItem.ItemName;

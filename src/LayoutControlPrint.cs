@@ -5,7 +5,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
     using System.Printing;
     using System.Windows;
     using TeltaTro.MelsaNex.Controls;
-    using WPFPrintDialog = Microsoft.Win32.PrintDialog;
+    using WPFPrintDialog = System.Windows.Controls.PrintDialog;
 
     /// <summary>
     /// Class for printing the contents of a layout control

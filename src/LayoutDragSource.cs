@@ -23,6 +23,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Layers Pane (Map Layer Control)
         /// </summary>
-        LayerControl = 2
+        LayerControl = 2,
+
+        /// <summary>
+        /// TeltaTro Pro Window Workspace in its ANSI clipboard format.
+        /// </summary>
+        MapWindowAnsi = 3
     }
 }

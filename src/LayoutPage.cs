@@ -15,7 +15,6 @@ using TeltaTro.MelsaNex.Base;
 using TeltaTro.MelsaNex.Controllers;
 using TeltaTro.MelsaNex.Controls;
 using TeltaTro.MelsaNex.Controls.Layout;
-using TeltaTro.MelsaNex.Controls.Layout.Model;
 using TeltaTro.MelsaNex.Controls.Layout.Properties;
 using TeltaTro.MelsaNex.Controls.Layout.Utils;
 
@@ -3066,9 +3065,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     // Each spacing found sets its flag, so mixed selections set several. Anything
                     // other than Single or Double counts as 1.5.
-                    if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.LineSpacing.Single)
+                    if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.Layout.LineSpacing.Single)
                         bOne = 1;
-                    else if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.LineSpacing.Double)
+                    else if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.Layout.LineSpacing.Double)
                         bTwo = 1;
                     else
                         bOnePointFive = 1;
@@ -3199,12 +3198,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             }
         }
 
-        public bool CanSnapToVertGuideline(object o)
+        public bool CanSnapToVertGuideline(object o = null)
         {
             return LayoutCanvas != null && LayoutCanvas.CanSnapToVertGuideline(o);
         }
 
-        public bool CanSnapToHorizGuideline(object o)
+        public bool CanSnapToHorizGuideline(object o = null)
         {
             return LayoutCanvas != null && LayoutCanvas.CanSnapToHorizGuideline(o);
         }

@@ -20,5 +20,6 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         public bool Expanded;
         public bool Halo;
         public bool Opaque;
+        public bool Shadow;
     }
 }

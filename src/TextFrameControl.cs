@@ -574,7 +574,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
         #region public methods
 
-        public void SetTextStyle(TextFrameAttributes textAttribs, Boolean fireEvent, int frameId)
+        public void SetTextStyle(TextFrameAttributes textAttribs, Boolean fireEvent = false, int frameId = -1)
         {
             FontFamily = new FontFamily(textAttribs.FontFamily);
             FontSize = WpfHelper.PointsToWpfPixels(textAttribs.Size);
@@ -589,6 +589,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             Expanded = textAttribs.Expanded;
             Halo = textAttribs.Halo;
             Opaque = textAttribs.Opaque;
+            Shadow = textAttribs.Shadow ? new System.Windows.Media.Effects.DropShadowEffect() : null;
             NotifyPropertyChanged("DisplayText");
             // The halo properties are only announced when a halo is shown outside edit mode,
             // matching the property-changed handler.
@@ -625,7 +626,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 AllCaps = AllCaps,
                 Expanded = Expanded,
                 Halo = Halo,
-                Opaque = Opaque
+                Opaque = Opaque,
+                Shadow = Shadow != null
             };
         }
 

@@ -37,6 +37,9 @@ namespace TeltaTro.MelsaNex.Base
             height = height * dpiY / WpfPixelsPerInch;
         }
 
+        /// <summary>The value rounded to three decimals.</summary>
+        public static double ToDoubleN3(this double value) => Math.Round(value, 3);
+
         /// <summary>MapBasic colour value (red * 65536 + green * 256 + blue).</summary>
         public static int ToMapBasicColor(this Color color) => color.R * 65536 + color.G * 256 + color.B;
 
@@ -53,17 +56,6 @@ namespace TeltaTro.MelsaNex.Base
     {
         /// <summary>Spreads the text out with a space between its characters.</summary>
         public static string Expand(this string text) => string.Join(" ", text.ToCharArray());
-    }
-
-    public static class MiVisualTreeHelper
-    {
-        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
-        {
-            var parent = child == null ? null : VisualTreeHelper.GetParent(child);
-            while (parent != null && !(parent is T))
-                parent = VisualTreeHelper.GetParent(parent);
-            return parent as T;
-        }
     }
 
     /// <summary>Controller of a host dialog.</summary>
@@ -101,6 +93,24 @@ namespace TeltaTro.MelsaNex.Base
             if (owner != IntPtr.Zero) new System.Windows.Interop.WindowInteropHelper(this).Owner = owner;
             WindowStartupLocation = centerOnOwner ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             return ShowDialog();
+        }
+    }
+
+    public static class ResourceHelper
+    {
+        /// <summary>The neutral-language text of a localized resource string of the assembly; the text itself when no resource holds it.</summary>
+        public static string GetEnglishResourceValue(System.Reflection.Assembly assembly, string localizedValue)
+        {
+            foreach (var name in assembly.GetManifestResourceNames())
+            {
+                if (!name.EndsWith(".resources")) continue;
+                var manager = new System.Resources.ResourceManager(name.Substring(0, name.Length - ".resources".Length), assembly);
+                var set = manager.GetResourceSet(CultureInfo.CurrentUICulture, true, true);
+                if (set == null) continue;
+                foreach (System.Collections.DictionaryEntry entry in set)
+                    if (Equals(entry.Value, localizedValue)) return manager.GetString((string)entry.Key, CultureInfo.InvariantCulture);
+            }
+            return localizedValue;
         }
     }
 }

@@ -16,6 +16,8 @@ using TeltaTro.MelsaNex.Controls.Layout;
 
 namespace TeltaTro.MelsaNex.Controls
 {
+    using Geometry = System.Windows.Media.Geometry;
+
     public enum RotationAxisType { Center, TopLeft }
 
     public enum FrameContentChangedEventType { Normal, Clear }
@@ -28,29 +30,142 @@ namespace TeltaTro.MelsaNex.Controls
 
     public delegate void FrameContentChangedEventHandler(object sender, FrameContentChangedEventArgs e);
 
-    public enum DesignerCanvasPropertyChangingType { Position, Size, Content, Style, Rotation, ZOrder }
+    public enum DesignerCanvasPropertyChangingType { None, Position, Size, Content, Style, Rotation, StartRotate, ZIndex, ZIndexBringToFront, ZIndexSendToBack, BeginMoveToFront, BeginMoveToBack, TextStyle, Typing, AddTextFrame, RemoveContent, FillEmptyFrame, ReplaceContent, ReplaceFrameContent, ShapeDefaults, PropertyChanged }
 
+    /// <summary>A frame on the designer canvas.</summary>
     public interface IFrame
     {
         string UniqueFrameId { get; }
         int NormalZIndex { get; set; }
         DesignerItem HostingDesignerItem { get; set; }
+        bool CanRotate { get; }
+        RotationAxisType RotationAxis { get; }
+        bool CanRemoveContent { get; }
+        string GetMbString(LayoutFrameProperties layoutFrameProperties);
+        void Resize(double width, double height);
+        bool Refresh();
+        bool ClearContent();
+        void NotifyContentRemoved();
+        void UpdateWorkspaceVersion(LayoutFrameProperties layoutFrameProperties);
+        void OnEnhancedRenderingChanged();
+        void OnFrameControlPreviewMouseLeftButtonDown(MouseButtonEventArgs e);
     }
 
+    /// <summary>A frame that shows a live window while active.</summary>
     public interface IActivatableFrame : IFrame
     {
+        bool Active { get; set; }
+        IntPtr FrameWin { get; }
+        event FrameActivatingEventHandler Activating;
+        event EventHandler Activated;
+        void OnFrameControlPreviewMouseWheel(MouseWheelEventArgs e);
     }
 
     public interface ITextFrameControl : IFrame
     {
+        string Text { get; set; }
+        bool IsInEditMode { get; set; }
+        TextAlignment TextAlignment { get; set; }
+        LineSpacing LineSpacing { get; set; }
+        double DefaultMinSize { get; }
+        TextFrameAttributes GetTextStyle();
+        void SetTextStyle(TextFrameAttributes textAttribs, bool fireEvent = false, int frameId = -1);
+        double GetTextWidth();
     }
 
     public interface ISymbolFrameControl : IFrame
     {
+        SymbolProperties Properties { get; set; }
+        double SymbolWidth { get; set; }
+        double SymbolHeight { get; set; }
+        ISwatchDrawing SymbolDrawing { get; set; }
     }
 
     public interface IShapeFrameControl : IFrame
     {
+        WpfPen GetShapeLineStyle();
+        WpfBrush GetShapeBackgroundBrush();
+    }
+
+    /// <summary>A frame that an add-in draws.</summary>
+    public interface IInternalAddInCustomFrame
+    {
+        double LayoutPageScale { get; set; }
+        double XCoord { get; set; }
+        double YCoord { get; set; }
+        double FrameWidth { get; set; }
+        double FrameHeight { get; set; }
+        string BrushClause { get; set; }
+        string PenBorderClause { get; set; }
+        string FrameName { get; set; }
+        int ZIndex { get; set; }
+        bool PreserveAspect { get; set; }
+    }
+
+    /// <summary>A custom frame kept from a workspace whose add-in is not loaded: it shows its saved XPS drawing.</summary>
+    public class NoAddInCustomFrame : IInternalAddInCustomFrame
+    {
+        public double LayoutPageScale { get; set; } = 1;
+        public double XCoord { get; set; }
+        public double YCoord { get; set; }
+        public double FrameWidth { get; set; }
+        public double FrameHeight { get; set; }
+        public string BrushClause { get; set; }
+        public string PenBorderClause { get; set; }
+        public string FrameName { get; set; }
+        public int ZIndex { get; set; }
+        public bool PreserveAspect { get; set; }
+        public string AddinMBXFileName { get; set; }
+        public string SeriliazedFileName { get; set; }
+        public string XpsDocumentPath { get; set; }
+
+        public System.Windows.Documents.IDocumentPaginatorSource GetInactiveContent()
+        {
+            if (!System.IO.File.Exists(XpsDocumentPath)) return null;
+            using (var document = new System.Windows.Xps.Packaging.XpsDocument(XpsDocumentPath, System.IO.FileAccess.Read))
+                return document.GetFixedDocumentSequence();
+        }
+    }
+
+    public interface ICustomFrameControl : IFrame
+    {
+        double LayoutPageScale { get; set; }
+        IInternalAddInCustomFrame InternalAddInFrame { get; }
+    }
+
+    public interface IActivatableCustomFrameControl : ICustomFrameControl
+    {
+    }
+
+    /// <summary>Frame that hosts an add-in's custom frame.</summary>
+    public class CustomFrameControl : BasicFrameControl, ICustomFrameControl
+    {
+        public CustomFrameControl(ILayoutController controller, IInternalAddInCustomFrame customFrame, double width, double height)
+        {
+            Controller = controller;
+            InternalAddInFrame = customFrame;
+            Width = WpfHelper.InchesToWpfPixels(width);
+            Height = WpfHelper.InchesToWpfPixels(height);
+        }
+
+        public ILayoutController Controller { get; }
+        public IInternalAddInCustomFrame InternalAddInFrame { get; }
+        public double LayoutPageScale { get => InternalAddInFrame.LayoutPageScale; set => InternalAddInFrame.LayoutPageScale = value; }
+        public string SeriliazedFileName { get; set; }
+        public string XpsFileName { get; set; }
+        public bool IsNoAddin { get; set; }
+
+        public System.Windows.Documents.IDocumentPaginatorSource InactiveContent
+        {
+            get => Content as System.Windows.Documents.IDocumentPaginatorSource;
+            set => Content = value == null ? null : new DocumentViewer { Document = value };
+        }
+    }
+
+    public class ActivatableCustomFrameControl : CustomFrameControl, IActivatableCustomFrameControl
+    {
+        public ActivatableCustomFrameControl(ILayoutController controller, IInternalAddInCustomFrame customFrame, double width, double height)
+            : base(controller, customFrame, width, height) { }
     }
 
     public class FrameActivatingEventArgs : CancelEventArgs
@@ -80,6 +195,7 @@ namespace TeltaTro.MelsaNex.Controls
         public virtual RotationAxisType RotationAxis => RotationAxisType.Center;
         public virtual bool Refresh() => true;
         public virtual bool ClearContent() => false;
+        public virtual bool CanRemoveContent => !IsEmpty;
         public virtual void OnFrameControlPreviewMouseLeftButtonDown(MouseButtonEventArgs e) { }
         public virtual void OnFrameControlPreviewMouseWheel(MouseWheelEventArgs e) { }
         public virtual string GetMbString(LayoutFrameProperties layoutFrameProperties) => string.Empty;
@@ -88,17 +204,60 @@ namespace TeltaTro.MelsaNex.Controls
         public virtual void OnEnhancedRenderingChanged() { }
     }
 
-    public enum DesignerCanvasEventType { ItemAdded, ItemRemoved, ItemMoved, ItemResized, ItemRotated, ItemChanged }
+    public enum DesignerCanvasEventType
+    {
+        None, Save, ItemMoved, ItemResized, ItemDoubleClick, ItemSelected, SelectionChanged, InitLayouts, AddEmptyFrame, CloseContextMenu, ZoomApplied, LayoutThumbnailChanged,
+        MoveStarted, MoveEnded, EndMove, PositionChangeStarted, PositionChangeEnded, SizeChanging, SizeChangeEnded, EndResize, EndRotate,
+        LegendHeightChanging, LegendHeightChangeEnded, PropertiesChanging, PropertiesChanged, PropertiesChangeEnded, PropertiesChangeCancelled,
+        MouseMoveEvent, SelectArea, SelectPoint, ShapePointMove, ShapePointInsert
+    }
 
     public class DesignerCanvasEventArgs : RoutedEventArgs
     {
         public DesignerCanvasEventArgs(RoutedEvent routedEvent, object source, DesignerCanvasEventType eventType) : base(routedEvent, source) { EventType = eventType; }
         public DesignerCanvasEventType EventType { get; }
+        public DesignerCanvasPropertyChangingType PropertyChangingType { get; set; }
+        public Point ClickedPoint { get; set; }
+        public Rect ZoomRect { get; set; }
+    }
+
+    public class DesignerItemResizedEventArgs : DesignerCanvasEventArgs
+    {
+        public DesignerItemResizedEventArgs(RoutedEvent routedEvent, DesignerItem item, Size newSize) : base(routedEvent, item, DesignerCanvasEventType.ItemResized)
+        {
+            Item = item;
+            NewSize = newSize;
+        }
+
+        public DesignerItem Item { get; }
+        public Size NewSize { get; }
     }
 
     /// <summary>Item of the designer canvas that hosts one frame control as its content.</summary>
-    public class DesignerItem : ContentControl
+    public class DesignerItem : ContentControl, ISelectable, INotifyPropertyChanged
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        public bool IsDragDisabled { get; set; }
+        private Size _savedSize;
+        public void SaveCurrentSize() { _savedSize = new Size(ActualWidth, ActualHeight); PreResizeSize = _savedSize; }
+        public void Reset() { RotationAngle = 0; }
+        public void Destroy() { Content = null; }
+        public void ShowBorder(bool show) { BorderThickness = new Thickness(show ? 1 : 0); }
+        public void OnEdgeModeChanged(EdgeMode edgeMode) { FrameStyleEdgeMode = edgeMode; RenderOptions.SetEdgeMode(this, edgeMode); }
+        public void SetContainerHeight(double height) { Height = height; }
+        public void SetContainerWidth(double width) { Width = width; }
+        public bool GetBorderPen(out WpfPen wpfPen) { wpfPen = BorderPen; return wpfPen != null; }
+
+        public bool GetDesignerItemSize(out double width, out double height)
+        {
+            width = double.IsNaN(Width) ? ActualWidth : Width;
+            height = double.IsNaN(Height) ? ActualHeight : Height;
+            return true;
+        }
+
+        public bool GetItemPixelSize(out double width, out double height) => GetDesignerItemSize(out width, out height);
+
         public static readonly RoutedEvent DesignerItemChangedEvent =
             EventManager.RegisterRoutedEvent("DesignerItemChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DesignerItem));
 
@@ -107,7 +266,12 @@ namespace TeltaTro.MelsaNex.Controls
         public static readonly DependencyProperty ItemNameProperty = DependencyProperty.Register("ItemName", typeof(string), typeof(DesignerItem));
         public string ItemName { get => (string)GetValue(ItemNameProperty); set => SetValue(ItemNameProperty, value); }
         public Dictionary<string, string> Metadata { get; set; } = new Dictionary<string, string>();
-        public double RotationAngle { get; set; }
+        private double _rotationAngle;
+        public double RotationAngle
+        {
+            get => _rotationAngle;
+            set { _rotationAngle = value; RenderTransformOrigin = new Point(0.5, 0.5); RenderTransform = new RotateTransform(value); OnPropertyChanged("RotationAngle"); }
+        }
         public bool EnableResizing { get; set; }
         public bool CanDisableDrag { get; set; }
         public EdgeMode FrameStyleEdgeMode { get; set; }
@@ -120,12 +284,485 @@ namespace TeltaTro.MelsaNex.Controls
         /// <summary>Size before the resize in progress.</summary>
         public Size PreResizeSize { get; set; }
 
-        public void RaiseResizeEvent() => RaiseEvent(new DesignerCanvasEventArgs(DesignerItemChangedEvent, this, DesignerCanvasEventType.ItemResized));
+        public void RaiseResizeEvent() => RaiseEvent(new DesignerItemResizedEventArgs(DesignerItemChangedEvent, this, new Size(Width, Height)));
     }
 
-    /// <summary>Canvas of the designer that holds the designer items.</summary>
-    public class DesignerCanvas : Canvas
+    /// <summary>Something the designer canvas can select.</summary>
+    public interface ISelectable
     {
+        bool IsSelected { get; set; }
+    }
+
+    public enum GuidelineOrientation { Horizontal, Vertical }
+
+    /// <summary>Adorner that draws one guideline at a position across the canvas.</summary>
+    public class GuidelineAdorner : System.Windows.Documents.Adorner
+    {
+        public GuidelineAdorner(UIElement canvas, GuidelineOrientation orientation, double referencePosition) : base(canvas)
+        {
+            Orientation = orientation;
+            ReferencePosition = referencePosition;
+        }
+
+        public GuidelineOrientation Orientation { get; }
+        public double ReferencePosition { get; }
+    }
+
+    /// <summary>The guidelines of a canvas: positions in WPF pixels.</summary>
+    public class GuidelineSet
+    {
+        public List<double> Horizontal { get; } = new List<double>();
+        public List<double> Vertical { get; } = new List<double>();
+        public bool HasHorizontalGuidelines => Horizontal.Count > 0;
+        public bool HasVerticalGuidelines => Vertical.Count > 0;
+        public bool IsEmpty => !HasHorizontalGuidelines && !HasVerticalGuidelines;
+    }
+
+    /// <summary>Snapping of positions to a grid that starts at Origin.</summary>
+    public class SnapEngine
+    {
+        public Point Origin { get; set; }
+        public double Increment { get; set; } = 12;
+        public double Snap(double value, double origin) => origin + Math.Round((value - origin) / Increment) * Increment;
+    }
+
+    public static class InputUtility
+    {
+        public static bool IsAltPressed => (Keyboard.Modifiers & ModifierKeys.Alt) != 0;
+    }
+
+    public delegate void ShapeAddedEventHandler(CanvasShape canvasShape, EventArgs e);
+
+    /// <summary>Canvas of the designer that holds the designer items.</summary>
+    public class DesignerCanvas : Canvas, IDisposable
+    {
+        public enum Tool { None, Select, Pan, ZoomIn, ZoomOut }
+
+        public DesignerCanvas()
+        {
+            AddHorizontalGuideLineCommand = new RelayCommand(o => AddHorizontalGuideline(o as Point? ?? new Point()));
+            AddVerticalGuideLineCommand = new RelayCommand(o => AddVerticalGuideline(o as Point? ?? new Point()));
+            RemoveAllGuideLinesCommand = new RelayCommand(RemoveAllGuideLines);
+            ShowOrHideGuideLinesCommand = new RelayCommand(o => ShowHideGuideLines(!GuidelinesAreVisible));
+        }
+
+        public Point MinCanvasCoord { get; set; }
+        public Tool CurrentTool { get; set; } = Tool.Select;
+        public bool IsZoomMode => CurrentTool == Tool.ZoomIn || CurrentTool == Tool.ZoomOut;
+        public bool IsPanMode => CurrentTool == Tool.Pan;
+        public Point PanStartPoint { get; set; }
+        public double Scale { get => LayoutTransform is ScaleTransform scale ? scale.ScaleX : 1.0; set => LayoutTransform = new ScaleTransform(value, value); }
+        public Cursor ZoomInCursor { get; set; }
+        public Cursor ZoomOutCursor { get; set; }
+        public Cursor PanCursor { get; set; }
+
+        public bool DrawModeOn { get; set; }
+        public bool SymbolMode { get; set; }
+        public bool IsDrawing { get; set; }
+        public CanvasShape CanvasShape { get; set; }
+        public bool IsCanvasPolylineDrawOperation => DrawModeOn && CanvasShape is CanvasPolylineShape;
+        public event ShapeAddedEventHandler ShapeAdded;
+        public event EventHandler<bool> MarqueeSelectTool;
+        public void CancelDrawing() { IsDrawing = false; CanvasShape?.HandleInterruptedShapeDrawOperation(this); }
+        public void RemovePolylineShapeBeingDrawn() { if (CanvasShape is CanvasPolylineShape) CanvasShape.ShapeDrawOption = ShapeDrawOptions.Unknown; }
+        protected void OnShapeAdded(CanvasShape canvasShape) => ShapeAdded?.Invoke(canvasShape, EventArgs.Empty);
+        protected void OnMarqueeSelectTool(bool on) => MarqueeSelectTool?.Invoke(this, on);
+
+        public SnapEngine SnapEngine { get; } = new SnapEngine();
+        public bool GridDisplay { get; set; }
+        public bool SnapToGridEnabled { get; set; }
+        public double GridSize { get => SnapEngine.Increment; set => SnapEngine.Increment = value; }
+        public Brush GridLinesBrush { get; set; }
+        public bool SmartGuidesEnabled { get; set; }
+        public virtual void ShowGrid(bool show, bool? snap) { GridDisplay = show; if (snap != null) SnapToGridEnabled = snap.Value; }
+
+        public GuidelineSet GuidelineSet { get; } = new GuidelineSet();
+        public bool GuidelinesAreVisible { get; private set; } = true;
+        public Color GuidelineColor { get; set; }
+        public bool SuppressGuidelineEvents { get; set; }
+        public virtual bool ShowGuidelineRuler => true;
+        public ICommand AddHorizontalGuideLineCommand { get; }
+        public ICommand AddVerticalGuideLineCommand { get; }
+        public ICommand RemoveAllGuideLinesCommand { get; }
+        public ICommand ShowOrHideGuideLinesCommand { get; }
+        public void AddHorizontalGuideline(Point point) { GuidelineSet.Horizontal.Add(point.Y); InvalidateVisual(); }
+        public void AddVerticalGuideline(Point point) { GuidelineSet.Vertical.Add(point.X); InvalidateVisual(); }
+        public void RemoveAllGuideLines(object o) { GuidelineSet.Horizontal.Clear(); GuidelineSet.Vertical.Clear(); InvalidateVisual(); }
+        public void ShowHideGuideLines(bool show) { GuidelinesAreVisible = show; InvalidateVisual(); }
+        public bool CanSnapToVertGuideline(object o) => GuidelinesAreVisible && GuidelineSet.HasVerticalGuidelines && SelectedItems.Count > 0;
+        public bool CanSnapToHorizGuideline(object o) => GuidelinesAreVisible && GuidelineSet.HasHorizontalGuidelines && SelectedItems.Count > 0;
+        public void SnapToLeftGuideline() => SnapToGuideline(GuidelineSet.Vertical, SetItemLeft, AlignLeftItemXPosition, r => r.Left);
+        public void SnapToRightGuideline() => SnapToGuideline(GuidelineSet.Vertical, SetItemLeft, AlignRightItemXPosition, r => r.Right);
+        public void SnapToTopGuideline() => SnapToGuideline(GuidelineSet.Horizontal, SetItemTop, AlignTopItemYPosition, r => r.Top);
+        public void SnapToBottomGuideline() => SnapToGuideline(GuidelineSet.Horizontal, SetItemTop, AlignBottomItemYPosition, r => r.Bottom);
+        protected virtual void AddSmartGuidesHook(List<double> horizontalGuides, List<double> verticalGuides, bool bSort) { }
+
+        /// <summary>Moves each selected item to the guideline nearest to its edge.</summary>
+        private void SnapToGuideline(List<double> guides, Action<DesignerItem, double> set, Func<DesignerItem, double, double> position, Func<Rect, double> edge)
+        {
+            if (guides.Count == 0) return;
+            RaisePropertyChangingEventsForSelection(DesignerCanvasPropertyChangingType.Position);
+            foreach (var item in SelectedItems.OfType<DesignerItem>())
+            {
+                if (!GetDesignerItemMBR(item, out var rect)) continue;
+                var guide = guides.OrderBy(g => Math.Abs(g - edge(rect))).First();
+                set(item, position(item, guide));
+            }
+        }
+
+        public System.Collections.ObjectModel.ObservableCollection<ISelectable> SelectedItems { get; } = new System.Collections.ObjectModel.ObservableCollection<ISelectable>();
+        public DesignerItem FindDesignerItem(DependencyObject element)
+        {
+            while (element != null && !(element is DesignerItem)) element = VisualTreeHelper.GetParent(element) ?? LogicalTreeHelper.GetParent(element);
+            return element as DesignerItem;
+        }
+        public List<DesignerItem> GetItems(Func<DesignerItem, bool> predicate) => Children.OfType<DesignerItem>().Where(predicate ?? (i => true)).ToList();
+        public List<DesignerItem> GetSelectedItems(Func<DesignerItem, bool> predicate) => SelectedItems.OfType<DesignerItem>().Where(predicate ?? (i => true)).ToList();
+        public bool ValidItemInsertionIndex(int index) => index >= 0 && index <= Children.Count;
+
+        public virtual void AddDesignerItem(DesignerItem newItem, Point position, int itemIndex = -1)
+        {
+            SetLeft(newItem, position.X);
+            SetTop(newItem, position.Y);
+            if (itemIndex < 0 || itemIndex > Children.Count) Children.Add(newItem);
+            else Children.Insert(itemIndex, newItem);
+        }
+
+        public void RemoveDesignerItem(DesignerItem item)
+        {
+            if (item == null) return;
+            RemoveDesignerItemFromSelection(item);
+            Children.Remove(item);
+        }
+
+        public void SetInitialPosition(DesignerItem item, Point position) { SetItemPosition(item, position.X, position.Y); }
+
+        public void AddDesignerItemToSelection(DesignerItem item)
+        {
+            if (item == null || SelectedItems.Contains(item)) return;
+            item.IsSelected = true;
+            SelectedItems.Add(item);
+            RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.SelectionChanged, item);
+        }
+
+        public void RemoveDesignerItemFromSelection(DesignerItem item)
+        {
+            if (item == null || !SelectedItems.Remove(item)) return;
+            item.IsSelected = false;
+            RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.SelectionChanged, item);
+        }
+
+        public void SetDesignerItemSelection(DesignerItem item)
+        {
+            ClearDesignerItemSelection(true);
+            AddDesignerItemToSelection(item);
+        }
+
+        public virtual void ClearDesignerItemSelection(bool bForceDeselectAll = false)
+        {
+            foreach (var item in SelectedItems) item.IsSelected = false;
+            SelectedItems.Clear();
+        }
+
+        public void GetItemPosition(DesignerItem item, out double x, out double y)
+        {
+            x = GetLeft(item);
+            y = GetTop(item);
+            if (double.IsNaN(x)) x = 0;
+            if (double.IsNaN(y)) y = 0;
+        }
+
+        public void SetItemPosition(DesignerItem item, double x, double y)
+        {
+            SetLeft(item, x);
+            SetTop(item, y);
+        }
+
+        public void SetItemLeft(DesignerItem item, double x) => SetLeft(item, x);
+        public void SetItemTop(DesignerItem item, double y) => SetTop(item, y);
+        public double AlignLeftItemXPosition(DesignerItem item, double line) => line;
+        public double AlignRightItemXPosition(DesignerItem item, double line) => line - item.ActualWidth;
+        public double AlignCenterItemXPosition(DesignerItem item, double line) => line - item.ActualWidth / 2;
+        public double AlignTopItemYPosition(DesignerItem item, double line) => line;
+        public double AlignBottomItemYPosition(DesignerItem item, double line) => line - item.ActualHeight;
+        public double AlignMiddleItemYPosition(DesignerItem item, double line) => line - item.ActualHeight / 2;
+
+        /// <summary>Bounds of an item on the canvas, rotation included.</summary>
+        public bool GetDesignerItemMBR(DesignerItem item, out Rect rect)
+        {
+            rect = Rect.Empty;
+            if (item == null) return false;
+            GetItemPosition(item, out var x, out var y);
+            var width = double.IsNaN(item.Width) ? item.ActualWidth : item.Width;
+            var height = double.IsNaN(item.Height) ? item.ActualHeight : item.Height;
+            rect = new Rect(x, y, width, height);
+            if (item.RotationAngle != 0)
+                rect = new RotateTransform(item.RotationAngle, x + width / 2, y + height / 2).TransformBounds(rect);
+            return true;
+        }
+
+        public Rect? GetSelectionBoundingRect()
+        {
+            Rect? bounds = null;
+            foreach (var item in SelectedItems.OfType<DesignerItem>())
+                if (GetDesignerItemMBR(item, out var rect)) bounds = bounds.HasValue ? Rect.Union(bounds.Value, rect) : rect;
+            return bounds;
+        }
+
+        public void GetCanvasVisibleArea(ref Point topLeft, ref Point bottomRight)
+        {
+            var viewer = Parent as ScrollViewer;
+            var scale = Scale;
+            topLeft = new Point((viewer?.HorizontalOffset ?? 0) / scale, (viewer?.VerticalOffset ?? 0) / scale);
+            bottomRight = new Point(topLeft.X + (viewer?.ViewportWidth ?? ActualWidth) / scale, topLeft.Y + (viewer?.ViewportHeight ?? ActualHeight) / scale);
+        }
+
+        /// <summary>Moves the selection by the arrow key held down; true when something moved.</summary>
+        public bool MoveSelectedDesignerItems()
+        {
+            double dx = 0, dy = 0;
+            if (Keyboard.IsKeyDown(Key.Left)) dx = -1;
+            if (Keyboard.IsKeyDown(Key.Right)) dx = 1;
+            if (Keyboard.IsKeyDown(Key.Up)) dy = -1;
+            if (Keyboard.IsKeyDown(Key.Down)) dy = 1;
+            if ((dx == 0 && dy == 0) || SelectedItems.Count == 0) return false;
+            RaisePropertyChangingEventsForSelection(DesignerCanvasPropertyChangingType.Position);
+            foreach (var item in SelectedItems.OfType<DesignerItem>())
+            {
+                GetItemPosition(item, out var x, out var y);
+                SetItemPosition(item, x + dx, y + dy);
+            }
+            return true;
+        }
+
+        public void CenterAlongVertical() => AlignSelection(SetItemLeft, AlignCenterItemXPosition, r => r.Left + r.Width / 2);
+        public void CenterAlongMiddle() => AlignSelection(SetItemTop, AlignMiddleItemYPosition, r => r.Top + r.Height / 2);
+        public void SnapToLeftDesignerItem() => AlignSelection(SetItemLeft, AlignLeftItemXPosition, r => r.Left);
+        public void SnapToRightDesignerItem() => AlignSelection(SetItemLeft, AlignRightItemXPosition, r => r.Right);
+        public void SnapToTopDesignerItem() => AlignSelection(SetItemTop, AlignTopItemYPosition, r => r.Top);
+        public void SnapToBottomDesignerItem() => AlignSelection(SetItemTop, AlignBottomItemYPosition, r => r.Bottom);
+
+        /// <summary>Aligns the selected items to the line of the first selected item.</summary>
+        private void AlignSelection(Action<DesignerItem, double> set, Func<DesignerItem, double, double> position, Func<Rect, double> line)
+        {
+            var items = SelectedItems.OfType<DesignerItem>().ToList();
+            if (items.Count < 2 || !GetDesignerItemMBR(items[0], out var first)) return;
+            RaisePropertyChangingEventsForSelection(DesignerCanvasPropertyChangingType.Position);
+            foreach (var item in items.Skip(1)) set(item, position(item, line(first)));
+        }
+
+        public event EventHandler<DesignerCanvasEventArgs> DesignerCanvasChanged;
+
+        public void RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType eventType, object source) =>
+            DesignerCanvasChanged?.Invoke(this, new DesignerCanvasEventArgs(DesignerItem.DesignerItemChangedEvent, source, eventType));
+
+        public DesignerCanvasEventArgs RaisePropertyChangingEventsForSelection(DesignerCanvasPropertyChangingType changingType, object source = null, bool changing = true)
+        {
+            var args = new DesignerCanvasEventArgs(DesignerItem.DesignerItemChangedEvent, source ?? this, DesignerCanvasEventType.PropertiesChanging) { PropertyChangingType = changingType };
+            DesignerCanvasChanged?.Invoke(this, args);
+            return args;
+        }
+
+        public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
+        protected virtual void Dispose(bool disposing) { }
+    }
+
+    public enum DistributeHow { Horizontal, Vertical }
+
+    public enum DistibuteTo { Selected, Page }
+
+    public enum SnapDirection { Left, Right, Top, Bottom, PageCenter, PageMiddle }
+
+    /// <summary>The canvas of a layout page, as the host sees it.</summary>
+    public interface ILayoutCanvas
+    {
+    }
+
+    /// <summary>The layout window's view, as the host calls it.</summary>
+    public interface ILayoutView
+    {
+        ILayoutController Controller { get; }
+        int PageIndex { get; }
+        UndoRedo.UndoStack UndoRedoStack { get; }
+        void SetCurrentPage(int pageNum);
+        void RemoveItem(int id, int layoutPageIndex, bool dispose);
+        bool GetItemIsSelected(int itemNum, int layoutPageIndex, out bool bIsSelected);
+        bool SetItemIsSelected(int itemNum, int layoutPageIndex, bool bSelected);
+        bool GetItemProperties(int itemNum, int layoutPageIndex, out LayoutFrameProperties layoutFrameProperties);
+        bool GetItemSymbolProperties(int itemNum, int layoutPageIndex, out SymbolProperties symbolProperties);
+        LayoutCanvas GetLayoutCanvasForPage(int layoutPageIndex);
+        bool SetItemPosition(int itemNum, int layoutPageIndex, double x, double y);
+        bool UpdateSymbolItem(int itemNum, int layoutPageIndex, SymbolProperties oldSymbolProperties, SymbolProperties newSymbolProperties, string name, double centerX, double centerY, bool createUndo);
+        bool SetItemProperties(int itemNum, int layoutPageIndex, LayoutFrameProperties layoutFrameProperties, bool createUndo);
+    }
+
+    /// <summary>Commands of the layout window, as the host calls them.</summary>
+    public interface ILayoutCommand
+    {
+    }
+
+    /// <summary>Frame movement of the layout window, as the host calls it.</summary>
+    public interface IFrameMovement
+    {
+    }
+
+    /// <summary>A designer control of the host.</summary>
+    public interface IDesignerControl
+    {
+    }
+
+    /// <summary>The view that shows legends, as the legend designer calls it.</summary>
+    public interface ILegendDesignerView
+    {
+        ILegendDesignerController Controller { get; set; }
+    }
+
+    /// <summary>Controller of the legend designer.</summary>
+    public interface ILegendDesignerController
+    {
+        IntPtr GetLegendMapWindow();
+        void OnFramePropertiesDialog(LegendControl legendControl);
+        bool IsThemeFrame(int legendFrameId);
+        void OnModifyThematics(int legendFrameId);
+        void RefreshStyles();
+        void QuickRefresh();
+        void UpdateThemeColumnsNumber(LegendControl legend);
+    }
+
+    /// <summary>A legend frame of the legend designer.</summary>
+    public class LegendControl : BasicFrameControl
+    {
+        public ILegendDesignerController LegendDesignerController { get; set; }
+        public int LegendFrameId { get; set; }
+        public IntPtr LegendDesignerWindow { get; set; }
+        public double ContainerHeightRequested { get; set; }
+        public double ContainerWidthRequested { get; set; }
+        public bool WidthChanged { get; set; }
+        public int ColumnsNumber { get; set; }
+        public int ColumnsRequested { get; set; }
+        public bool DisplayAsColorBar { get; set; }
+        public Order LabelOrder { get; set; }
+
+        public Size MeasureDesiredSize()
+        {
+            Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            return DesiredSize;
+        }
+
+        public bool SetRowDisplayIndex(int rowIndex, int displayIndex) => rowIndex >= 0 && displayIndex >= 0;
+        public void UpdateControl(bool updateRowDisplay) { InvalidateMeasure(); }
+        public void AutoArrangeColumns() { ColumnsRequested = 0; InvalidateMeasure(); }
+    }
+
+    public enum Order { Ascending, Descending, Custom }
+
+
+    /// <summary>Command that runs a delegate.</summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Predicate<object> _canExecute;
+
+        public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
+        {
+            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public void RaiseCanExecuteChanged() { CommandManager.InvalidateRequerySuggested(); }
+        public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+        public void Execute(object parameter) { _execute(parameter); }
+    }
+
+    /// <summary>Zoom level box of the layout window.</summary>
+    public class ZoomControl : Control
+    {
+        public static readonly DependencyProperty ZoomLevelProperty = DependencyProperty.Register("ZoomLevel", typeof(double), typeof(ZoomControl), new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+        public double ZoomLevel { get => (double)GetValue(ZoomLevelProperty); set => SetValue(ZoomLevelProperty, value); }
+        public void RefreshControls() { }
+    }
+
+    /// <summary>Grid sizes offered for each unit, in WPF pixels.</summary>
+    public static class GridSizeHelper
+    {
+        public enum GridUnit { Inches, Centimeters, Millimeters, Points }
+
+        private static readonly Dictionary<GridUnit, double[]> Sizes = new Dictionary<GridUnit, double[]>
+        {
+            { GridUnit.Inches, new[] { 0.0625, 0.125, 0.25, 0.5, 1.0 } },
+            { GridUnit.Centimeters, new[] { 0.1, 0.25, 0.5, 1.0, 2.0 } },
+            { GridUnit.Millimeters, new[] { 1.0, 2.5, 5.0, 10.0, 20.0 } },
+            { GridUnit.Points, new[] { 6.0, 9.0, 18.0, 36.0, 72.0 } },
+        };
+
+        private static double PixelsPerUnit(GridUnit unit)
+        {
+            switch (unit)
+            {
+                case GridUnit.Centimeters: return 96.0 / 2.54;
+                case GridUnit.Millimeters: return 96.0 / 25.4;
+                case GridUnit.Points: return 96.0 / 72.0;
+                default: return 96.0;
+            }
+        }
+
+        public static int GetGridSizeCount(GridUnit unit) => Sizes[unit].Length;
+        public static double GetGridSize(GridUnit unit, int index) => Sizes[unit][index] * PixelsPerUnit(unit);
+        public static double GetGridSizeInPaperUnit(GridUnit unit, double sizeWpf) => sizeWpf / PixelsPerUnit(unit);
+        public static string GetGridSizeString(GridUnit unit, int index, string unitDisplayName) => Sizes[unit][index].ToString(CultureInfo.CurrentCulture) + " " + unitDisplayName;
+
+        public static int GetClosestGridSizeIndex(double sizeWpf, GridUnit unit)
+        {
+            var best = 0;
+            for (var i = 1; i < GetGridSizeCount(unit); i++)
+                if (Math.Abs(GetGridSize(unit, i) - sizeWpf) < Math.Abs(GetGridSize(unit, best) - sizeWpf)) best = i;
+            return best;
+        }
+    }
+
+    /// <summary>Shows the items of a bar by priority while the width allows.</summary>
+    public class PrioritizedVisibilityController
+    {
+        private readonly List<PrioritizedVisibilityItem> _items = new List<PrioritizedVisibilityItem>();
+        public void Add(PrioritizedVisibilityItem item) { _items.Add(item); }
+
+        public void Apply(double width)
+        {
+            var used = 0.0;
+            foreach (var item in _items)
+            {
+                used += item.Width;
+                item.SetVisible(used <= width);
+            }
+        }
+    }
+
+    public abstract class PrioritizedVisibilityItem
+    {
+        public abstract double Width { get; }
+        public abstract void SetVisible(bool visible);
+
+        public class Element : PrioritizedVisibilityItem
+        {
+            private readonly FrameworkElement _element;
+            public Element(FrameworkElement element) { _element = element; }
+            public override double Width => _element == null ? 0 : _element.ActualWidth + _element.Margin.Left + _element.Margin.Right;
+            public override void SetVisible(bool visible) { if (_element != null) _element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed; }
+        }
+
+        public class Group : PrioritizedVisibilityItem
+        {
+            private readonly PrioritizedVisibilityItem[] _items;
+            public Group(params PrioritizedVisibilityItem[] items) { _items = items; }
+            public override double Width => _items.Sum(i => i.Width);
+            public override void SetVisible(bool visible) { foreach (var item in _items) item.SetVisible(visible); }
+        }
     }
 
     public enum ClipboardOperation { Cut, Copy, Paste }
@@ -169,12 +806,26 @@ namespace TeltaTro.MelsaNex.Controls
         public override int GetHashCode() => Pattern ^ ForeColor.GetHashCode();
     }
 
-    /// <summary>Style of a symbol.</summary>
+    /// <summary>Style of a symbol: its kind, shape code, colour, size in points and angle in degrees.</summary>
     public class SymbolProperties : ICloneable
     {
         public enum SymbolType { Font, Picture, Vector }
         public SymbolType Type { get; set; }
+        public int Code { get; set; }
+        public Color Color { get; set; } = Colors.Black;
+        public double Size { get; set; } = 12;
+        public double Angle { get; set; }
         public object Clone() => MemberwiseClone();
+
+        public override bool Equals(object obj) => obj is SymbolProperties other && other.GetType() == GetType() && other.Type == Type && other.Code == Code && other.Color == Color && other.Size == Size && other.Angle == Angle;
+        public override int GetHashCode() => Code ^ Color.GetHashCode() ^ Size.GetHashCode() ^ Angle.GetHashCode();
+    }
+
+    /// <summary>Style of a TrueType font symbol.</summary>
+    public class TTFSymbolProperties : SymbolProperties
+    {
+        public TTFSymbolProperties() { Type = SymbolType.Font; }
+        public string FontName { get; set; }
     }
 
     /// <summary>Drawing of a symbol swatch.</summary>
@@ -217,7 +868,14 @@ namespace TeltaTro.MelsaNex.Controls
         public void Dispose() { FrameWin = IntPtr.Zero; }
     }
 
-    public enum ShapeDrawOptions { Unknown, BeginDrawing, Drawing, EndDrawing }
+    /// <summary>State of a shape drawing on the canvas.</summary>
+    public class ShapeDrawOptions
+    {
+        public static readonly ShapeDrawOptions Unknown = new ShapeDrawOptions();
+        public static readonly ShapeDrawOptions BeginDrawing = new ShapeDrawOptions();
+        public static readonly ShapeDrawOptions Drawing = new ShapeDrawOptions();
+        public static readonly ShapeDrawOptions EndDrawing = new ShapeDrawOptions();
+    }
 
     public enum WorkspaceVersionType { WS_VER_115_30, WS_VER_120_31, MELSANEX_LAYOUT, Teltatro15_2_0B1520 }
 
@@ -334,7 +992,9 @@ namespace TeltaTro.MelsaNex.Controls
 
     public class EllipseCanvasShape : CanvasShape
     {
+        public EllipseCanvasShape() : base(null) { }
         public EllipseCanvasShape(Shape shape) : base(shape) { }
+        public EllipseCanvasShape(ILayoutController controller, double width, double height) : base(new Ellipse { Width = width, Height = height }) { }
 
         public static Shape CreateNewEllipseShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height) =>
             new Ellipse { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height };
@@ -348,7 +1008,9 @@ namespace TeltaTro.MelsaNex.Controls
 
     public class RectangleCanvasShape : CanvasShape
     {
+        public RectangleCanvasShape() : base(null) { }
         public RectangleCanvasShape(Shape shape) : base(shape) { }
+        public RectangleCanvasShape(ILayoutController controller, double width, double height) : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height }) { }
 
         public static Shape CreateNewRectangleShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height) =>
             new System.Windows.Shapes.Rectangle { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height };
@@ -356,7 +1018,10 @@ namespace TeltaTro.MelsaNex.Controls
 
     public class RoundedRectangleCanvasShape : CanvasShape
     {
+        public RoundedRectangleCanvasShape() : base(null) { }
         public RoundedRectangleCanvasShape(Shape shape) : base(shape) { }
+        public RoundedRectangleCanvasShape(ILayoutController controller, double radiusX, double radiusY, double width, double height)
+            : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY }) { }
 
         public static Shape CreateNewRoundedRectangleShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height, double radiusX, double radiusY) =>
             new System.Windows.Shapes.Rectangle { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY };
@@ -443,7 +1108,9 @@ namespace TeltaTro.MelsaNex.Controls
 
     public class CanvasLineShape : CanvasPolylineShape
     {
+        public CanvasLineShape() { }
         public CanvasLineShape(Shape shape) : base(shape) { }
+        public CanvasLineShape(ILayoutController controller) { }
 
         public Point MousePoint1 { get; set; }
         public Point MousePoint2 { get; set; }
@@ -485,5 +1152,46 @@ namespace TeltaTro.MelsaNex.Controls
             foreach (var pen in passes.Skip(1)) drawingGroup.Children.Add(new GeometryDrawing(null, pen, geometry));
             return drawingGroup;
         }
+    }
+
+    public static class MiVisualTreeHelper
+    {
+        public static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            var parent = child == null ? null : VisualTreeHelper.GetParent(child);
+            while (parent != null && !(parent is T))
+                parent = VisualTreeHelper.GetParent(parent);
+            return parent as T;
+        }
+
+        public static T FindChild<T>(DependencyObject parent) where T : DependencyObject
+        {
+            if (parent == null) return null;
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                var found = child as T ?? FindChild<T>(child);
+                if (found != null) return found;
+            }
+            return null;
+        }
+    }
+
+    /// <summary>Font of a label, as the host's label style reads it.</summary>
+    public class LabelFontDefinition
+    {
+        public int FontSize { get; set; }
+        public FontFamily FontFamily { get; set; }
+        public Color FontColor { get; set; }
+        public bool IsBold { get; set; }
+        public bool IsItalics { get; set; }
+    }
+
+    /// <summary>Shape, colour and size of a symbol chosen in the host's symbol picker.</summary>
+    public class SymbolPatternInfo
+    {
+        public int Code { get; set; }
+        public Color Color { get; set; }
+        public double Size { get; set; }
     }
 }

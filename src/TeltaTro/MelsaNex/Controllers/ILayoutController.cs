@@ -58,6 +58,12 @@ namespace TeltaTro.MelsaNex.Controllers
         void NotifyFrameChanged(Int32 frameId);
 
         /// <summary>
+        /// Notifies the controller that a frame has been modified
+        /// </summary>
+        /// <param name="frame">Frame which is modified</param>
+        void NotifyFrameChanged(IFrame frame);
+
+        /// <summary>
         /// Notifies the Controller that the text in a text frame has changed its font
         /// </summary>
         /// <param name="frameId">Index of modified frame</param>
@@ -274,7 +280,7 @@ namespace TeltaTro.MelsaNex.Controllers
         /// the specified input first parameter
         /// </summary>
         /// <param name="except">Frame which is to be left out for inactivating</param>
-        void MakeAllInactive(IActivatableFrame except);
+        void MakeAllInactive(IActivatableFrame except = null);
 
         /// <summary>
         /// Activates/Deactivates the specified source window
@@ -795,7 +801,7 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <summary>
         /// MapBasic window id of a window.
         /// </summary>
-        int MapBasicWindowIdFromWindow(UIntPtr win);
+        int MapBasicWindowIdFromWindow(IntPtr win);
 
         /// <summary>
         /// Selects the last count items of page pageIndex.
