@@ -48,6 +48,8 @@ namespace TeltaTro.MelsaNex.Controllers
         /// Notifies the controller that a frame has been removed
         /// from specified frame id
         /// <param name="frameId">Frame Id of removed frame</param>
+        /// <param name="pageIndex">Index of the page that held the frame</param>
+        /// <param name="uniqueFrameId">Unique id of the removed frame</param>
         /// </summary>
         void NotifyFrameRemoved(Int32 frameId, int pageIndex, string uniqueFrameId);
 
@@ -430,6 +432,8 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <summary>
         /// Brings up the Line/Border Properties dialog for the selected Frames
         /// </summary>
+        /// <param name="designerItems">The selected frames</param>
+        /// <param name="isLinear">True for line frames, which have no fill</param>
         void ShowFrameStyleDialog(List<DesignerItem> designerItems, bool isLinear);
 
         /// <summary>
