@@ -84,9 +84,7 @@ namespace TeltaTro.MelsaNex.Base
     /// <summary>A modal dialog of the host, shown over an owner window.</summary>
     public class WpfModalDialog : Window
     {
-        public WpfModalDialog(IDialogController dialogController) { DialogController = dialogController; }
-
-        public IDialogController DialogController { get; }
+        public WpfModalDialog(IDialogController dialogController) { }
 
         public bool? ShowModalDialog(IntPtr owner, bool centerOnOwner)
         {

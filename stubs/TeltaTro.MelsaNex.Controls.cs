@@ -323,7 +323,6 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public Point Origin { get; set; }
         public double Increment { get; set; } = 12;
-        public double Snap(double value, double origin) => origin + Math.Round((value - origin) / Increment) * Increment;
     }
 
     public static class InputUtility
@@ -365,8 +364,6 @@ namespace TeltaTro.MelsaNex.Controls
         public event EventHandler<bool> MarqueeSelectTool;
         public void CancelDrawing() { IsDrawing = false; CanvasShape?.HandleInterruptedShapeDrawOperation(this); }
         public void RemovePolylineShapeBeingDrawn() { if (CanvasShape is CanvasPolylineShape) CanvasShape.ShapeDrawOption = ShapeDrawOptions.Unknown; }
-        protected void OnShapeAdded(CanvasShape canvasShape) => ShapeAdded?.Invoke(canvasShape, EventArgs.Empty);
-        protected void OnMarqueeSelectTool(bool on) => MarqueeSelectTool?.Invoke(this, on);
 
         public SnapEngine SnapEngine { get; } = new SnapEngine();
         public bool GridDisplay { get; set; }
@@ -825,7 +822,6 @@ namespace TeltaTro.MelsaNex.Controls
     public class TTFSymbolProperties : SymbolProperties
     {
         public TTFSymbolProperties() { Type = SymbolType.Font; }
-        public string FontName { get; set; }
     }
 
     /// <summary>Drawing of a symbol swatch.</summary>
