@@ -343,6 +343,23 @@ namespace TeltaTro.MelsaNex.Controls
             AddVerticalGuideLineCommand = new RelayCommand(o => AddVerticalGuideline(o as Point? ?? new Point()));
             RemoveAllGuideLinesCommand = new RelayCommand(RemoveAllGuideLines);
             ShowOrHideGuideLinesCommand = new RelayCommand(o => ShowHideGuideLines(!GuidelinesAreVisible));
+            // Changes that the items raise reach the canvas's listeners.
+            AddHandler(DesignerItem.DesignerItemChangedEvent, new RoutedEventHandler((s, e) => DesignerCanvasChanged?.Invoke(this, (DesignerCanvasEventArgs)e)));
+        }
+
+        /// <summary>A click selects the item under the mouse (Ctrl adds or removes it); a click on the page clears the selection.</summary>
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            if (CurrentTool != Tool.Select && CurrentTool != Tool.None) return;
+            var item = FindDesignerItem(e.OriginalSource as DependencyObject);
+            if (item == null) ClearDesignerItemSelection();
+            else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
+            {
+                if (item.IsSelected) RemoveDesignerItemFromSelection(item);
+                else AddDesignerItemToSelection(item);
+            }
+            else if (!item.IsSelected) SetDesignerItemSelection(item);
         }
 
         public Point MinCanvasCoord { get; set; }
@@ -410,7 +427,7 @@ namespace TeltaTro.MelsaNex.Controls
         public System.Collections.ObjectModel.ObservableCollection<ISelectable> SelectedItems { get; } = new System.Collections.ObjectModel.ObservableCollection<ISelectable>();
         public DesignerItem FindDesignerItem(DependencyObject element)
         {
-            while (element != null && !(element is DesignerItem)) element = VisualTreeHelper.GetParent(element) ?? LogicalTreeHelper.GetParent(element);
+            while (element != null && !(element is DesignerItem)) element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
             return element as DesignerItem;
         }
         public List<DesignerItem> GetItems(Func<DesignerItem, bool> predicate) => Children.OfType<DesignerItem>().Where(predicate ?? (i => true)).ToList();
