@@ -239,8 +239,7 @@ namespace TeltaTro.MelsaNex.Controls
         public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         public bool IsDragDisabled { get; set; }
-        private Size _savedSize;
-        public void SaveCurrentSize() { _savedSize = new Size(ActualWidth, ActualHeight); PreResizeSize = _savedSize; }
+        public void SaveCurrentSize() { PreResizeSize = new Size(ActualWidth, ActualHeight); }
         public void Reset() { RotationAngle = 0; }
         public void Destroy() { Content = null; }
         public void ShowBorder(bool show) { BorderThickness = new Thickness(show ? 1 : 0); }
@@ -715,16 +714,8 @@ namespace TeltaTro.MelsaNex.Controls
             { GridUnit.Points, new[] { 6.0, 9.0, 18.0, 36.0, 72.0 } },
         };
 
-        private static double PixelsPerUnit(GridUnit unit)
-        {
-            switch (unit)
-            {
-                case GridUnit.Centimeters: return 96.0 / 2.54;
-                case GridUnit.Millimeters: return 96.0 / 25.4;
-                case GridUnit.Points: return 96.0 / 72.0;
-                default: return 96.0;
-            }
-        }
+        private static double PixelsPerUnit(GridUnit unit) =>
+            WpfHelper.InchesToWpfPixels(TeltaTro.MiPlan.Base.UnitConversion.ConvertUnits(1, (TeltaTro.MiPlan.Base.PaperUnits)unit, TeltaTro.MiPlan.Base.PaperUnits.MI_UNIT_INCHES));
 
         public static int GetGridSizeCount(GridUnit unit) => Sizes[unit].Length;
         public static double GetGridSize(GridUnit unit, int index) => Sizes[unit][index] * PixelsPerUnit(unit);
