@@ -14,7 +14,7 @@ namespace TeltaTro.MelsaNex.Base
 
         public static double PixelsPerDensityIndependentPixel => 1.0;
         public static double GetWpfDeviceIndPixel => WpfPixelsPerInch;
-        public static double DeviceIndependentPixelValue => WpfPixelsPerInch;
+        public static double DeviceIndependentPixelValue => 1 / WpfPixelsPerInch;
 
         public static bool DoublesGtEq(double a, double b) => a > b || DoublesEqual(a, b);
         public static bool DoublesLtEq(double a, double b) => a < b || DoublesEqual(a, b);

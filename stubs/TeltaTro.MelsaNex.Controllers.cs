@@ -62,12 +62,7 @@ namespace TeltaTro.MelsaNex.Controllers
         public double WpfPixelsToPenWidth(double penWidth, double dpi) => WpfPixelsToPenWidth(penWidth, dpi, false);
         public double GetCurrentBorderWidth(double dpi, out bool isPixels) => PenWidthToWpfPixels(1, dpi, out isPixels);
         public double GetCurrentLineWidth(double dpi, out bool isPixels) => PenWidthToWpfPixels(1, dpi, out isPixels);
-        public double PenWidthToWpfPixels(short penWidth, double dpi, out bool isPixels)
-        {
-            // Widths up to 10 are pixels; above, 10 + ten times the width in points.
-            isPixels = penWidth <= 10;
-            return isPixels ? penWidth * WpfHelper.WpfPixelsPerInch / dpi : WpfHelper.PointsToWpfPixels((penWidth - 10) / 10.0);
-        }
+        public double PenWidthToWpfPixels(short penWidth, double dpi, out bool isPixels) => WpfPen.ToWpfPixels(penWidth, dpi, out isPixels);
         public double WpfPixelsToPenWidth(double penWidth, double dpi, bool isPixels) => isPixels ? penWidth * dpi / WpfHelper.WpfPixelsPerInch : 10 + 10 * penWidth.WpfPixelsToPoints();
         public String GetUniqueLayoutWinVar() => "Layout" + LayoutWindow();
         public Int32 GetMappableTableCount() => default;
@@ -80,7 +75,7 @@ namespace TeltaTro.MelsaNex.Controllers
         public bool CreateFrameForWindow(IntPtr winId, double x, double y, bool bPosition) => default;
         public System.Drawing.Bitmap CreateRasterFrameWindow(IntPtr winSrcId, double width, double height) => default;
         public IntPtr GetLayoutHwnd() => default;
-        public void MakeAllInactive(IActivatableFrame except = null) { }
+        public void MakeAllInactive(IActivatableFrame except = null) { Layout?.MakeAllInactive(except); }
         public void ActivateFrame(IntPtr frameWin, bool activate) { }
         public void ResizeFrameWindow(IntPtr frameWin, double width, double height) { }
         public void InvalidateContent(IntPtr frameWin) { }
@@ -98,7 +93,12 @@ namespace TeltaTro.MelsaNex.Controllers
         public void ShowPrintDialog() { }
         public void ShowPageSetupDialog() { }
         public void ShowTextStyleDialog() { }
-        public bool GetZoom(ref double zoom) { zoom = Layout?.Scale ?? 1.0; return Layout != null; }
+        public bool GetZoom(ref double zoom)
+        {
+            if (Layout == null) return false;
+            Layout.GetZoom(out zoom);
+            return true;
+        }
         public void NotifyZoomChanged() { }
         public void CalculateZoomedPixelSize(double inchWidth, double inchHeight, out int pixelWidth, out int pixelHeight)
         {

@@ -119,11 +119,15 @@ namespace TeltaTro.MelsaNex.Controls
         public string SeriliazedFileName { get; set; }
         public string XpsDocumentPath { get; set; }
 
+        /// <summary>The saved drawing; its document stays open while the frame shows it.</summary>
+        private System.Windows.Xps.Packaging.XpsDocument _document;
+
         public System.Windows.Documents.IDocumentPaginatorSource GetInactiveContent()
         {
             if (!System.IO.File.Exists(XpsDocumentPath)) return null;
-            using (var document = new System.Windows.Xps.Packaging.XpsDocument(XpsDocumentPath, System.IO.FileAccess.Read))
-                return document.GetFixedDocumentSequence();
+            _document?.Close();
+            _document = new System.Windows.Xps.Packaging.XpsDocument(XpsDocumentPath, System.IO.FileAccess.Read);
+            return _document.GetFixedDocumentSequence();
         }
     }
 
@@ -195,7 +199,7 @@ namespace TeltaTro.MelsaNex.Controls
         public virtual RotationAxisType RotationAxis => RotationAxisType.Center;
         public virtual bool Refresh() => true;
         public virtual bool ClearContent() => false;
-        public virtual bool CanRemoveContent => !IsEmpty;
+        public virtual bool CanRemoveContent => true;
         public virtual void OnFrameControlPreviewMouseLeftButtonDown(MouseButtonEventArgs e) { }
         public virtual void OnFrameControlPreviewMouseWheel(MouseWheelEventArgs e) { }
         public virtual string GetMbString(LayoutFrameProperties layoutFrameProperties) => string.Empty;
@@ -248,14 +252,22 @@ namespace TeltaTro.MelsaNex.Controls
         public void SetContainerWidth(double width) { Width = width; }
         public bool GetBorderPen(out WpfPen wpfPen) { wpfPen = BorderPen; return wpfPen != null; }
 
+        /// <summary>The item's size in inches.</summary>
         public bool GetDesignerItemSize(out double width, out double height)
+        {
+            GetItemPixelSize(out width, out height);
+            width = width.WpfPixelsToInches();
+            height = height.WpfPixelsToInches();
+            return true;
+        }
+
+        /// <summary>The item's size in WPF pixels.</summary>
+        public bool GetItemPixelSize(out double width, out double height)
         {
             width = double.IsNaN(Width) ? ActualWidth : Width;
             height = double.IsNaN(Height) ? ActualHeight : Height;
             return true;
         }
-
-        public bool GetItemPixelSize(out double width, out double height) => GetDesignerItemSize(out width, out height);
 
         public static readonly RoutedEvent DesignerItemChangedEvent =
             EventManager.RegisterRoutedEvent("DesignerItemChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DesignerItem));
@@ -719,7 +731,7 @@ namespace TeltaTro.MelsaNex.Controls
 
         public static int GetGridSizeCount(GridUnit unit) => Sizes[unit].Length;
         public static double GetGridSize(GridUnit unit, int index) => Sizes[unit][index] * PixelsPerUnit(unit);
-        public static double GetGridSizeInPaperUnit(GridUnit unit, double sizeWpf) => sizeWpf / PixelsPerUnit(unit);
+        public static double GetGridSizeInPaperUnit(GridUnit unit, int index) => Sizes[unit][index];
         public static string GetGridSizeString(GridUnit unit, int index, string unitDisplayName) => Sizes[unit][index].ToString(CultureInfo.CurrentCulture) + " " + unitDisplayName;
 
         public static int GetClosestGridSizeIndex(double sizeWpf, GridUnit unit)
@@ -772,7 +784,7 @@ namespace TeltaTro.MelsaNex.Controls
 
     public enum ClipboardOperation { Cut, Copy, Paste }
 
-    /// <summary>Pen of a frame's border or line: a MapBasic width (points), pattern and colour.</summary>
+    /// <summary>Pen of a frame's border or line: a MapBasic width, pattern and colour.</summary>
     public class WpfPen
     {
         public static WpfPen TransparentPen => new WpfPen { PenPattern = 1 };
@@ -781,7 +793,14 @@ namespace TeltaTro.MelsaNex.Controls
         public Color Color { get; set; } = Colors.Black;
 
         /// <summary>The WPF pens that draw this pen; pattern 1 (hollow) draws nothing.</summary>
-        public List<Pen> WpfPenPasses => new List<Pen> { new Pen(PenPattern == 1 ? Brushes.Transparent : new SolidColorBrush(Color), WpfHelper.PointsToWpfPixels(PenWidth)) };
+        public List<Pen> WpfPenPasses => new List<Pen> { new Pen(PenPattern == 1 ? Brushes.Transparent : new SolidColorBrush(Color), ToWpfPixels(PenWidth, WpfHelper.WpfPixelsPerInch, out _)) };
+
+        /// <summary>A MapBasic pen width in WPF pixels: widths up to 10 are pixels at the dpi; above, 10 + ten times the width in points.</summary>
+        public static double ToWpfPixels(short penWidth, double dpi, out bool isPixels)
+        {
+            isPixels = penWidth <= 10;
+            return isPixels ? penWidth * WpfHelper.WpfPixelsPerInch / dpi : WpfHelper.PointsToWpfPixels((penWidth - 10) / 10.0);
+        }
 
         /// <summary>Widest stroke of the passes, in WPF pixels.</summary>
         public double LargestThickness => WpfPenPasses.Max(p => p.Thickness);

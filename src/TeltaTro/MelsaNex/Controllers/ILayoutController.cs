@@ -400,11 +400,11 @@ namespace TeltaTro.MelsaNex.Controllers
         /// <summary>
         /// This returns the zoom for the TeltaTro Document.
         /// </summary>
-        /// <param name="zoom">Zoom - 1.0 not zoomed, 2.0 = 2x, .5 = .5x, etc.</param>
+        /// <param name="zoom">Zoom in percent - 100.0 not zoomed, 200.0 = 2x, 50.0 = .5x, etc.</param>
         /// <returns>True if there is a document, false otherwise.</returns>
         bool GetZoom(ref double zoom);
         /// <summary>
-        /// Called after the zoom changes. GetZoom reads the current factor, where 1.0 means
+        /// Called after the zoom changes. GetZoom reads the current percentage, where 100 means
         /// unzoomed.
         /// </summary>
         void NotifyZoomChanged();
