@@ -139,6 +139,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                             iFrame.NotifyContentRemoved();
                         }
                         designerItem.Content = newContent;
+                        newContent.HostingDesignerItem = designerItem;
                         designerItem.IsDragDisabled = false; //Enable drag when new content is added.
                         designerItem.CanDisableDrag = !(newContent is EmptyFrameControl);//do not allow to disable for empty frames.
 

@@ -453,7 +453,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 					{
 						actionGroup.Add(new DesignerItemUndoRedoAction(this,
 							item.Item1,
-							PageIndex,
+							layoutPageIndex,
 							DesignerItemUndoRedoAction.UndoAction.Delete,
 							Resource.Layout_Action_RemoveFrames));
 					}

@@ -681,7 +681,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		}
 		public void EnableWpfMouseEvents(IActivatableFrame frame)
 		{
-			DesignerItem designerItem = GetDesignerItem(GetItemNumAndPageIndex(frame, out int layoutPageIndex), PageIndex);
+			DesignerItem designerItem = GetDesignerItem(GetItemNumAndPageIndex(frame, out int layoutPageIndex), layoutPageIndex);
 
 			if (null != designerItem)
 			{

@@ -783,11 +783,28 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         }
 
         /// <summary>
+        /// Draws under the text: the BackColor fill of an opaque frame, then the halo outside
+        /// edit mode.
+        /// </summary>
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            base.OnRender(drawingContext);
+            if (Opaque)
+                drawingContext.DrawRectangle(new SolidColorBrush(BackColor), null, new Rect(RenderSize));
+            var haloText = Halo && !IsInEditMode ? HaloText : null;
+            if (haloText != null)
+                drawingContext.DrawGeometry(null, HaloPen, haloText.BuildGeometry(new Point()));
+        }
+
+        /// <summary>
         /// Derived properties are re-announced here; halo text is only refreshed while a halo is
         /// shown and the frame is not being edited.
         /// </summary>
         private void TextFrameControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // OnRender draws the fill and the halo from these.
+            if (e.PropertyName == "HaloText" || e.PropertyName == "DisplayText" || e.PropertyName == "Halo" || e.PropertyName == "Opaque" || e.PropertyName == "BackColor")
+                InvalidateVisual();
             switch (e.PropertyName)
             {
                 case "TextAlignment":

@@ -854,6 +854,7 @@ namespace TeltaTro.MelsaNex.Controls
     /// <summary>Drawing of a symbol swatch.</summary>
     public interface ISwatchDrawing
     {
+        DrawingGroup Drawing { get; }
         void SetBitmapScalingMode(BitmapScalingMode mode);
         void Freeze();
     }

@@ -1,4 +1,8 @@
+using System;
+using System.Globalization;
+using System.IO;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -44,6 +48,30 @@ namespace TeltaTro.MelsaNex.Controls.Layout.Utils
         {
             if (bitmap != null && !bitmap.IsFrozen)
                 bitmap.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Shows a System.Drawing bitmap, such as a map frame's inactive snapshot, as a WPF image.
+    /// </summary>
+    public class DrawingBitmapToImageSourceConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var bitmap = value as System.Drawing.Bitmap;
+            if (bitmap == null)
+                return null;
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                stream.Position = 0;
+                return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
         }
     }
 }

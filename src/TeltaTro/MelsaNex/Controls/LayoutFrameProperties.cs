@@ -659,7 +659,7 @@ namespace TeltaTro.MelsaNex.Controls
         /// <summary>
         /// Key/value data kept with the frame's designer item.
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, string> Metadata { get; set; }
+        public System.Collections.Generic.Dictionary<string, string> Metadata { get; set; } = new System.Collections.Generic.Dictionary<string, string>();
 
         /// <summary>
         /// A name that matches the empty frame's default text in any letter case takes the default
