@@ -826,7 +826,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void OnPropertyChanged(string name)
+        internal void OnPropertyChanged(string name)
         {
             // Reading the handler into a local first is not done here, so a subscriber removed on
             // another thread between the check and the call is not guarded against by this method.

@@ -1020,6 +1020,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             // The controller hears about the zoom before each map frame window is resized to its
             // new item size.
             Controller.NotifyZoomChanged();
+            // The zoom box of the layout window shows the new scale.
+            LayoutControl?.OnPropertyChanged(nameof(LayoutControl.Scale));
 
             foreach (DesignerItem di in LayoutCanvas.Children.OfType<DesignerItem>())
             {
