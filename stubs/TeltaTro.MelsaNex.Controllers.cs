@@ -1,7 +1,8 @@
 // Stand-in for the host program's layout controller, not the real host: it implements
 // ILayoutController as the host would, each member plain. MapBasic commands are recorded in
-// MapBasicCommands and answered as not run, notifications do nothing, and queries return what the
-// layout itself holds or a default. Licence checks always answer false.
+// MapBasicCommands and answered as not run, notifications do nothing (Enter and Escape go on to the
+// polyline key command, deactivation back to the layout), and queries return what the layout itself
+// holds or a default. Licence checks always answer false.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,7 +40,11 @@ namespace TeltaTro.MelsaNex.Controllers
         private static Color FromMapBasicColor(int value) => Color.FromRgb((byte)(value >> 16), (byte)(value >> 8), (byte)value);
 
         public void NotifyWinContentsChanged() { }
-        public void NotifyKeyDown(KeyEventArgs e) { }
+        /// <summary>Enter ends and Escape cancels a polyline or polygon being drawn.</summary>
+        public void NotifyKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter || e.Key == Key.Escape) Layout?.PolylineKeyOperationsCommand.Execute(e.Key);
+        }
         public void NotifyFrameAdded(Int32 frameId) { }
         public void NotifyFrameAdded(IFrame frame) { }
         public void NotifyFrameRemoved(Int32 frameId, int pageIndex, string uniqueFrameId) { }

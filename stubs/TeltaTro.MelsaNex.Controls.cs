@@ -313,10 +313,21 @@ namespace TeltaTro.MelsaNex.Controls
         {
             Orientation = orientation;
             ReferencePosition = referencePosition;
+            IsHitTestVisible = false;
         }
 
         public GuidelineOrientation Orientation { get; }
         public double ReferencePosition { get; }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            var size = AdornedElement.RenderSize;
+            var pen = new Pen(new SolidColorBrush((AdornedElement as DesignerCanvas)?.GuidelineColor ?? Colors.Blue), 1);
+            if (Orientation == GuidelineOrientation.Horizontal)
+                drawingContext.DrawLine(pen, new Point(0, ReferencePosition), new Point(size.Width, ReferencePosition));
+            else
+                drawingContext.DrawLine(pen, new Point(ReferencePosition, 0), new Point(ReferencePosition, size.Height));
+        }
     }
 
     /// <summary>The guidelines of a canvas: positions in WPF pixels.</summary>
@@ -353,24 +364,113 @@ namespace TeltaTro.MelsaNex.Controls
             AddHorizontalGuideLineCommand = new RelayCommand(o => AddHorizontalGuideline(o as Point? ?? new Point()));
             AddVerticalGuideLineCommand = new RelayCommand(o => AddVerticalGuideline(o as Point? ?? new Point()));
             RemoveAllGuideLinesCommand = new RelayCommand(RemoveAllGuideLines);
-            ShowOrHideGuideLinesCommand = new RelayCommand(o => ShowHideGuideLines(!GuidelinesAreVisible));
+            ShowOrHideGuideLinesCommand = new RelayCommand(o => ShowHideGuideLines(o as bool? ?? !GuidelinesAreVisible));
             // Changes that the items raise reach the canvas's listeners.
             AddHandler(DesignerItem.DesignerItemChangedEvent, new RoutedEventHandler((s, e) => DesignerCanvasChanged?.Invoke(this, (DesignerCanvasEventArgs)e)));
         }
 
-        /// <summary>A click selects the item under the mouse (Ctrl adds or removes it); a click on the page clears the selection.</summary>
+        /// <summary>Where the left button went down for a drag in progress (a drawn shape, a zoom marquee or a pan).</summary>
+        private Point? _pressPoint;
+
+        /// <summary>
+        /// In draw mode a press starts the armed shape (polylines and polygons take a point per click and end on a double click);
+        /// the zoom and pan tools start a click or drag. Otherwise a click selects the item under the mouse (Ctrl adds or removes it),
+        /// a double click raises ItemDoubleClick, and a click on the page clears the selection.
+        /// </summary>
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
-            if (CurrentTool != Tool.Select && CurrentTool != Tool.None) return;
-            var item = FindDesignerItem(e.OriginalSource as DependencyObject);
-            if (item == null) ClearDesignerItemSelection();
-            else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
+            var point = e.GetPosition(this);
+            if (DrawModeOn && !SymbolMode && CanvasShape?.HasShape == true)
             {
-                if (item.IsSelected) RemoveDesignerItemFromSelection(item);
-                else AddDesignerItemToSelection(item);
+                e.Handled = true;
+                if (CanvasShape is CanvasPolylineShape polyline && !(polyline is CanvasLineShape))
+                {
+                    polyline.DrawingCanvas = this;
+                    if (e.ClickCount == 2) polyline.HandleKeyOperationsOnShape(Key.Enter);
+                    else { polyline.Points.Add(point); polyline.ShapeDrawOption = ShapeDrawOptions.Drawing; }
+                    return;
+                }
+                IsDrawing = true;
+                CanvasShape.ShapeDrawOption = ShapeDrawOptions.Drawing;
             }
-            else if (!item.IsSelected) SetDesignerItemSelection(item);
+            else if (IsZoomMode || IsPanMode)
+            {
+                if (IsPanMode) PanStartPoint = point;
+            }
+            else
+            {
+                var item = FindDesignerItem(e.OriginalSource as DependencyObject);
+                if (item == null) ClearDesignerItemSelection();
+                else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
+                {
+                    if (item.IsSelected) RemoveDesignerItemFromSelection(item);
+                    else AddDesignerItemToSelection(item);
+                }
+                else if (!item.IsSelected) SetDesignerItemSelection(item);
+                if (item != null && e.ClickCount == 2) RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.ItemDoubleClick, item);
+                return;
+            }
+            _pressPoint = point;
+            CaptureMouse();
+        }
+
+        /// <summary>While pressed, a pan raises MouseMoveEvent and a drawn shape follows the mouse.</summary>
+        protected override void OnPreviewMouseMove(MouseEventArgs e)
+        {
+            base.OnPreviewMouseMove(e);
+            if (_pressPoint == null || e.LeftButton != MouseButtonState.Pressed) return;
+            var point = e.GetPosition(this);
+            if (IsDrawing) DrawShapeTo(point);
+            else if (IsPanMode) RaiseCanvasEvent(DesignerCanvasEventType.MouseMoveEvent, this, clickedPoint: point);
+        }
+
+        /// <summary>The release ends a drawn shape, or gives a zoom tool its point (a click) or its rectangle (a drag).</summary>
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonUp(e);
+            if (_pressPoint == null) return;
+            var start = _pressPoint.Value;
+            var point = e.GetPosition(this);
+            _pressPoint = null;
+            ReleaseMouseCapture();
+            if (IsDrawing)
+            {
+                DrawShapeTo(point);
+                EndShape(CanvasShape);
+            }
+            else if (IsZoomMode)
+            {
+                if (Math.Abs(point.X - start.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(point.Y - start.Y) < SystemParameters.MinimumVerticalDragDistance)
+                    RaiseCanvasEvent(DesignerCanvasEventType.SelectPoint, this, clickedPoint: point);
+                else
+                    RaiseCanvasEvent(DesignerCanvasEventType.SelectArea, this, zoomRect: new Rect(start, point));
+            }
+        }
+
+        /// <summary>A line runs from the press to the point; other shapes fill the rectangle between them.</summary>
+        private void DrawShapeTo(Point point)
+        {
+            if (CanvasShape is CanvasLineShape line)
+            {
+                line.Points.Clear();
+                line.Points.Add(_pressPoint ?? point);
+                line.Points.Add(point);
+            }
+            else
+            {
+                var bounds = new Rect(_pressPoint ?? point, point);
+                CanvasShape.UpdateShapeBoundsWithStrokeThickness(bounds.X, bounds.Y, bounds.Width, bounds.Height);
+            }
+        }
+
+        /// <summary>The drawn shape takes its bounds, and ShapeAdded hands it on.</summary>
+        internal void EndShape(CanvasShape shape)
+        {
+            IsDrawing = false;
+            shape.InitVisualBounds();
+            shape.ShapeDrawOption = ShapeDrawOptions.EndDrawing;
+            ShapeAdded?.Invoke(shape, EventArgs.Empty);
         }
 
         public Point MinCanvasCoord { get; set; }
@@ -390,8 +490,23 @@ namespace TeltaTro.MelsaNex.Controls
         public bool IsCanvasPolylineDrawOperation => DrawModeOn && CanvasShape is CanvasPolylineShape;
         public event ShapeAddedEventHandler ShapeAdded;
         public event EventHandler<bool> MarqueeSelectTool;
-        public void CancelDrawing() { IsDrawing = false; CanvasShape?.HandleInterruptedShapeDrawOperation(this); }
-        public void RemovePolylineShapeBeingDrawn() { if (CanvasShape is CanvasPolylineShape) CanvasShape.ShapeDrawOption = ShapeDrawOptions.Unknown; }
+        /// <summary>Ends drawing and symbol placing, dropping a shape in progress.</summary>
+        public void CancelDrawing()
+        {
+            IsDrawing = false;
+            DrawModeOn = false;
+            SymbolMode = false;
+            _pressPoint = null;
+            ReleaseMouseCapture();
+            CanvasShape?.HandleInterruptedShapeDrawOperation(this);
+        }
+
+        public void RemovePolylineShapeBeingDrawn()
+        {
+            if (!(CanvasShape is CanvasPolylineShape polyline)) return;
+            polyline.Points?.Clear();
+            polyline.ShapeDrawOption = ShapeDrawOptions.Unknown;
+        }
 
         public SnapEngine SnapEngine { get; } = new SnapEngine();
         public bool GridDisplay { get; set; }
@@ -410,10 +525,28 @@ namespace TeltaTro.MelsaNex.Controls
         public ICommand AddVerticalGuideLineCommand { get; }
         public ICommand RemoveAllGuideLinesCommand { get; }
         public ICommand ShowOrHideGuideLinesCommand { get; }
-        public void AddHorizontalGuideline(Point point) { GuidelineSet.Horizontal.Add(point.Y); InvalidateVisual(); }
-        public void AddVerticalGuideline(Point point) { GuidelineSet.Vertical.Add(point.X); InvalidateVisual(); }
-        public void RemoveAllGuideLines(object o) { GuidelineSet.Horizontal.Clear(); GuidelineSet.Vertical.Clear(); InvalidateVisual(); }
-        public void ShowHideGuideLines(bool show) { GuidelinesAreVisible = show; InvalidateVisual(); }
+        public void AddHorizontalGuideline(Point point) { GuidelineSet.Horizontal.Add(point.Y); AddGuidelineAdorner(GuidelineOrientation.Horizontal, point.Y); }
+        public void AddVerticalGuideline(Point point) { GuidelineSet.Vertical.Add(point.X); AddGuidelineAdorner(GuidelineOrientation.Vertical, point.X); }
+
+        public void RemoveAllGuideLines(object o)
+        {
+            GuidelineSet.Horizontal.Clear();
+            GuidelineSet.Vertical.Clear();
+            foreach (var adorner in GetGuidelineAdorners()) System.Windows.Documents.AdornerLayer.GetAdornerLayer(this).Remove(adorner);
+        }
+
+        public void ShowHideGuideLines(bool show)
+        {
+            GuidelinesAreVisible = show;
+            foreach (var adorner in GetGuidelineAdorners()) adorner.Visibility = show ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        /// <summary>Each guideline is drawn by an adorner on the canvas's adorner layer, once the canvas has one.</summary>
+        private void AddGuidelineAdorner(GuidelineOrientation orientation, double position) =>
+            System.Windows.Documents.AdornerLayer.GetAdornerLayer(this)?.Add(new GuidelineAdorner(this, orientation, position) { Visibility = GuidelinesAreVisible ? Visibility.Visible : Visibility.Hidden });
+
+        private List<GuidelineAdorner> GetGuidelineAdorners() =>
+            System.Windows.Documents.AdornerLayer.GetAdornerLayer(this)?.GetAdorners(this)?.OfType<GuidelineAdorner>().ToList() ?? new List<GuidelineAdorner>();
         public bool CanSnapToVertGuideline(object o) => GuidelinesAreVisible && GuidelineSet.HasVerticalGuidelines && SelectedItems.Count > 0;
         public bool CanSnapToHorizGuideline(object o) => GuidelinesAreVisible && GuidelineSet.HasHorizontalGuidelines && SelectedItems.Count > 0;
         public void SnapToLeftGuideline() => SnapToGuideline(GuidelineSet.Vertical, SetItemLeft, AlignLeftItemXPosition, r => r.Left);
@@ -557,6 +690,7 @@ namespace TeltaTro.MelsaNex.Controls
                 GetItemPosition(item, out var x, out var y);
                 SetItemPosition(item, x + dx, y + dy);
             }
+            RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.EndMove, SelectedItems.OfType<DesignerItem>().FirstOrDefault());
             return true;
         }
 
@@ -578,13 +712,22 @@ namespace TeltaTro.MelsaNex.Controls
 
         public event EventHandler<DesignerCanvasEventArgs> DesignerCanvasChanged;
 
-        public void RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType eventType, object source) =>
-            DesignerCanvasChanged?.Invoke(this, new DesignerCanvasEventArgs(DesignerItem.DesignerItemChangedEvent, source, eventType));
+        public void RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType eventType, object source) => RaiseCanvasEvent(eventType, source);
 
+        private DesignerCanvasEventArgs RaiseCanvasEvent(DesignerCanvasEventType eventType, object source, DesignerCanvasPropertyChangingType changingType = DesignerCanvasPropertyChangingType.None, Point clickedPoint = default, Rect zoomRect = default)
+        {
+            var args = new DesignerCanvasEventArgs(DesignerItem.DesignerItemChangedEvent, source, eventType) { PropertyChangingType = changingType, ClickedPoint = clickedPoint, ZoomRect = zoomRect };
+            DesignerCanvasChanged?.Invoke(this, args);
+            return args;
+        }
+
+        /// <summary>Before the selection changes: PropertiesChanging, PropertiesChanged for each selected item (its state before the change), then PropertiesChangeEnded.</summary>
         public DesignerCanvasEventArgs RaisePropertyChangingEventsForSelection(DesignerCanvasPropertyChangingType changingType, object source = null, bool changing = true)
         {
-            var args = new DesignerCanvasEventArgs(DesignerItem.DesignerItemChangedEvent, source ?? this, DesignerCanvasEventType.PropertiesChanging) { PropertyChangingType = changingType };
-            DesignerCanvasChanged?.Invoke(this, args);
+            var args = RaiseCanvasEvent(DesignerCanvasEventType.PropertiesChanging, source ?? this, changingType);
+            foreach (var item in SelectedItems.OfType<DesignerItem>().ToList())
+                RaiseCanvasEvent(DesignerCanvasEventType.PropertiesChanged, item, changingType);
+            RaiseCanvasEvent(DesignerCanvasEventType.PropertiesChangeEnded, source ?? this, changingType);
             return args;
         }
 
@@ -904,7 +1047,7 @@ namespace TeltaTro.MelsaNex.Controls
     public enum WorkspaceVersionType { WS_VER_115_30, WS_VER_120_31, MELSANEX_LAYOUT, Teltatro15_2_0B1520 }
 
     /// <summary>A shape drawn on the designer canvas, in WPF pixels; Left/Top/Width/Height include the stroke.</summary>
-    public class CanvasShape
+    public abstract class CanvasShape
     {
         protected CanvasShape(Shape shape) { Shape = shape; }
 
@@ -943,7 +1086,14 @@ namespace TeltaTro.MelsaNex.Controls
         }
 
         /// <summary>A new, empty shape of the same kind, for the next drawing.</summary>
-        public virtual CanvasShape CreateInstance(ILayoutController controller) => (CanvasShape)Activator.CreateInstance(GetType(), (Shape)null);
+        public abstract CanvasShape CreateInstance(ILayoutController controller);
+
+        /// <summary>A shape drawn with a controller takes its current border pen and background brush.</summary>
+        protected void TakeCurrentStyle(ILayoutController controller)
+        {
+            CacheStrokePen(controller?.GetCurrentBorderWpfPen());
+            CacheBackgroundBrush(controller?.GetCurrentBackgroundBrush(), true);
+        }
 
         /// <summary>The shape's outline without stroke, scaled by ScaleTransform.</summary>
         public Geometry GetScaledGeometry()
@@ -1018,7 +1168,8 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public EllipseCanvasShape() : base(null) { }
         public EllipseCanvasShape(Shape shape) : base(shape) { }
-        public EllipseCanvasShape(ILayoutController controller, double width, double height) : base(new Ellipse { Width = width, Height = height }) { }
+        public EllipseCanvasShape(ILayoutController controller, double width, double height) : base(new Ellipse { Width = width, Height = height }) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new EllipseCanvasShape() : new EllipseCanvasShape(controller, 1, 1);
 
         public static Shape CreateNewEllipseShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height) =>
             new Ellipse { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height };
@@ -1034,7 +1185,8 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public RectangleCanvasShape() : base(null) { }
         public RectangleCanvasShape(Shape shape) : base(shape) { }
-        public RectangleCanvasShape(ILayoutController controller, double width, double height) : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height }) { }
+        public RectangleCanvasShape(ILayoutController controller, double width, double height) : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height }) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new RectangleCanvasShape() : new RectangleCanvasShape(controller, 1, 1);
 
         public static Shape CreateNewRectangleShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height) =>
             new System.Windows.Shapes.Rectangle { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height };
@@ -1045,7 +1197,8 @@ namespace TeltaTro.MelsaNex.Controls
         public RoundedRectangleCanvasShape() : base(null) { }
         public RoundedRectangleCanvasShape(Shape shape) : base(shape) { }
         public RoundedRectangleCanvasShape(ILayoutController controller, double radiusX, double radiusY, double width, double height)
-            : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY }) { }
+            : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY }) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new RoundedRectangleCanvasShape() : new RoundedRectangleCanvasShape(controller, 0.25, 0.25, 1, 1);
 
         public static Shape CreateNewRoundedRectangleShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height, double radiusX, double radiusY) =>
             new System.Windows.Shapes.Rectangle { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY };
@@ -1065,11 +1218,15 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public CanvasPolylineShape() : base(null) { }
         public CanvasPolylineShape(Shape shape) : base(shape) { }
-        public CanvasPolylineShape(ILayoutController controller, bool isOpen) : base(null) { }
+        public CanvasPolylineShape(ILayoutController controller, bool isOpen) : base(new Polyline()) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new CanvasPolylineShape() : new CanvasPolylineShape(controller, true);
 
         public override bool IsLinear => true;
 
-        protected virtual PointCollection Points => (Shape as Polyline)?.Points ?? (Shape as Polygon)?.Points;
+        protected internal virtual PointCollection Points => (Shape as Polyline)?.Points ?? (Shape as Polygon)?.Points;
+
+        /// <summary>The canvas the shape is being drawn on.</summary>
+        internal DesignerCanvas DrawingCanvas { get; set; }
 
         public static Polyline CreateNewPolylineShape(Pen pen, double penWidth) => new Polyline { Stroke = pen?.Brush, StrokeThickness = penWidth };
 
@@ -1111,9 +1268,14 @@ namespace TeltaTro.MelsaNex.Controls
             base.InitVisualBounds();
         }
 
+        /// <summary>Enter ends the shape (the canvas hands it on), Escape drops its points, Back removes the last point.</summary>
         public void HandleKeyOperationsOnShape(Key key)
         {
-            if (key == Key.Escape || key == Key.Enter) ShapeDrawOption = ShapeDrawOptions.EndDrawing;
+            var points = Points;
+            if (points == null) return;
+            if (key == Key.Enter && points.Count >= (IsPolygon ? 3 : 2)) DrawingCanvas?.EndShape(this);
+            else if (key == Key.Escape) { points.Clear(); ShapeDrawOption = ShapeDrawOptions.BeginDrawing; }
+            else if (key == Key.Back && points.Count > 0) points.RemoveAt(points.Count - 1);
         }
     }
 
@@ -1121,7 +1283,8 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public CanvasPolygonShape() { }
         public CanvasPolygonShape(Shape shape) : base(shape) { }
-        public CanvasPolygonShape(ILayoutController controller) { }
+        public CanvasPolygonShape(ILayoutController controller) : base(new Polygon()) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new CanvasPolygonShape() : new CanvasPolygonShape(controller);
 
         public override bool IsLinear => false;
         public override bool IsPolygon => true;
@@ -1134,7 +1297,8 @@ namespace TeltaTro.MelsaNex.Controls
     {
         public CanvasLineShape() { }
         public CanvasLineShape(Shape shape) : base(shape) { }
-        public CanvasLineShape(ILayoutController controller) { }
+        public CanvasLineShape(ILayoutController controller) : base(new Polyline()) { TakeCurrentStyle(controller); }
+        public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new CanvasLineShape() : new CanvasLineShape(controller);
 
         public Point MousePoint1 { get; set; }
         public Point MousePoint2 { get; set; }
