@@ -78,7 +78,12 @@ namespace TeltaTro.MelsaNex.Controllers
         public void CloseFrameWindow(IntPtr frameWinId) { }
         public IntPtr CreateFrameWindow(IntPtr destHwnd, IntPtr srcWinId, Int32 width, Int32 height, bool show) => default;
         public bool CreateFrameForWindow(IntPtr winId, double x, double y, bool bPosition) => default;
-        public System.Drawing.Bitmap CreateRasterFrameWindow(IntPtr winSrcId, double width, double height) => default;
+        /// <summary>The host renders the map window here; the stand-in gives a blank bitmap of the frame's zoomed size.</summary>
+        public System.Drawing.Bitmap CreateRasterFrameWindow(IntPtr winSrcId, double width, double height)
+        {
+            CalculateZoomedPixelSize(width, height, out var pixelWidth, out var pixelHeight);
+            return pixelWidth > 0 && pixelHeight > 0 ? new System.Drawing.Bitmap(pixelWidth, pixelHeight) : null;
+        }
         public IntPtr GetLayoutHwnd() => default;
         public void MakeAllInactive(IActivatableFrame except = null) { Layout?.MakeAllInactive(except); }
         public void ActivateFrame(IntPtr frameWin, bool activate) { }
