@@ -313,7 +313,6 @@ namespace TeltaTro.MelsaNex.Controls
         {
             Orientation = orientation;
             ReferencePosition = referencePosition;
-            IsHitTestVisible = false;
         }
 
         public GuidelineOrientation Orientation { get; }
