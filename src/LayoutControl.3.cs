@@ -491,6 +491,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                     // stay selected while another page is shown.
                     DeselectAll();
                     LayoutPagesView.MoveCurrentToPosition(currentViewPage - 1);
+                    // The view model follows too, even before the thumbnails' binding is attached.
+                    if (LayoutPagesVM != null)
+                    {
+                        LayoutPagesVM.PageNumber = currentViewPage;
+                    }
                 }
 
                 OnPropertyChanged(nameof(PageNumber));

@@ -382,9 +382,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		private bool MoveFrameToZIndex(IFrame iFrame, int index)
 		{
 			bool bSuccess = false;
-			if (null != CurrentPage)
+			GetItemNumAndPageIndex(iFrame, out int layoutPageIndex);
+			LayoutPage page = GetPage(layoutPageIndex);
+			if (null != page)
 			{
-				bSuccess = CurrentPage.MoveFrameToZIndex(iFrame, index);
+				bSuccess = page.MoveFrameToZIndex(iFrame, index);
 			}
 
 			return bSuccess;
