@@ -96,7 +96,7 @@ namespace TeltaTro.MelsaNex.Controllers
         public void GetFramableWindows(List<String> windowNames, List<String> windowIds, bool bGetFrames, Int32 winType) { }
         public bool MoveFrameToZTop(IFrame iFrame) => default;
         public bool MoveFrameToZBottom(IFrame iFrame) => default;
-        public int GetFrameZPriority(IFrame iFrame) => default;
+        public int GetFrameZPriority(IFrame iFrame) => Layout?.GetFrameZPriority(iFrame) ?? default;
         public void UpdateMenuItems() { }
         public System.Drawing.Color GetTransparentBitmapColor() => System.Drawing.Color.Transparent;
         public void RunMenuCommand(Int32 menuItemId, Boolean bDeactivateFirst) { }

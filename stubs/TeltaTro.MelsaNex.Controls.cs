@@ -360,21 +360,54 @@ namespace TeltaTro.MelsaNex.Controls
 
         public DesignerCanvas()
         {
-            AddHorizontalGuideLineCommand = new RelayCommand(o => AddHorizontalGuideline(o as Point? ?? new Point()));
-            AddVerticalGuideLineCommand = new RelayCommand(o => AddVerticalGuideline(o as Point? ?? new Point()));
+            AddHorizontalGuideLineCommand = new RelayCommand(o => AddHorizontalGuideline(o as Point? ?? _menuPoint));
+            AddVerticalGuideLineCommand = new RelayCommand(o => AddVerticalGuideline(o as Point? ?? _menuPoint));
             RemoveAllGuideLinesCommand = new RelayCommand(RemoveAllGuideLines);
             ShowOrHideGuideLinesCommand = new RelayCommand(o => ShowHideGuideLines(o as bool? ?? !GuidelinesAreVisible));
             // Changes that the items raise reach the canvas's listeners.
             AddHandler(DesignerItem.DesignerItemChangedEvent, new RoutedEventHandler((s, e) => DesignerCanvasChanged?.Invoke(this, (DesignerCanvasEventArgs)e)));
         }
 
-        /// <summary>Where the left button went down for a drag in progress (a drawn shape, a zoom marquee or a pan).</summary>
+        /// <summary>Where the button went down for a drag in progress (a drawn shape, a zoom marquee, a pan, or a move or resize of items).</summary>
         private Point? _pressPoint;
+
+        /// <summary>The last right-click, where the canvas's menu opens; a guideline added without a point goes there.</summary>
+        private Point _menuPoint;
+
+        /// <summary>The item pressed for a move or resize; the selected items' bounds once the drag has started.</summary>
+        private DesignerItem _dragItem;
+        private Dictionary<DesignerItem, Rect> _dragStart;
+        private bool _resizing;
+        private readonly List<double> _horizontalGuides = new List<double>(), _verticalGuides = new List<double>();
+
+        /// <summary>Size of the corner that resizes an item, and distance at which a position snaps to a smart guide, in WPF pixels.</summary>
+        private const double ResizeCornerSize = 8, SmartGuideSnapDistance = 5;
+
+        /// <summary>A press takes keyboard focus unless it is already inside; the right button marks the menu point; the middle button starts a pan.</summary>
+        protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseDown(e);
+            if (!IsKeyboardFocusWithin) Focus();
+            if (e.ChangedButton == MouseButton.Right) _menuPoint = e.GetPosition(this);
+            if (e.ChangedButton != MouseButton.Middle || !IsPanMode) return;
+            PanStartPoint = e.GetPosition(this);
+            _pressPoint = PanStartPoint;
+            CaptureMouse();
+        }
+
+        protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseUp(e);
+            if (e.ChangedButton != MouseButton.Middle || _pressPoint == null) return;
+            _pressPoint = null;
+            ReleaseMouseCapture();
+        }
 
         /// <summary>
         /// In draw mode a press starts the armed shape (polylines and polygons take a point per click and end on a double click);
         /// the zoom and pan tools start a click or drag. Otherwise a click selects the item under the mouse (Ctrl adds or removes it),
-        /// a double click raises ItemDoubleClick, and a click on the page clears the selection.
+        /// a double click raises ItemDoubleClick, and a click on the page clears the selection; a press on a selected item that may be
+        /// dragged starts a move (not while a text is edited), or a resize from its bottom-right corner.
         /// </summary>
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
@@ -399,6 +432,9 @@ namespace TeltaTro.MelsaNex.Controls
             }
             else
             {
+                _pressPoint = null;
+                _dragItem = null;
+                _dragStart = null;
                 var item = FindDesignerItem(e.OriginalSource as DependencyObject);
                 if (item == null) ClearDesignerItemSelection();
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
@@ -408,23 +444,80 @@ namespace TeltaTro.MelsaNex.Controls
                 }
                 else if (!item.IsSelected) SetDesignerItemSelection(item);
                 if (item != null && e.ClickCount == 2) RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.ItemDoubleClick, item);
+                if (item == null || e.ClickCount != 1 || !item.IsSelected || item.IsDragDisabled || Keyboard.FocusedElement is TextBox) return;
+                var bounds = ItemBounds(item);
+                _dragItem = item;
+                _resizing = item.EnableResizing && point.X >= bounds.Right - ResizeCornerSize && point.Y >= bounds.Bottom - ResizeCornerSize;
+                _pressPoint = point;
                 return;
             }
             _pressPoint = point;
             CaptureMouse();
         }
 
-        /// <summary>While pressed, a pan raises MouseMoveEvent and a drawn shape follows the mouse.</summary>
+        /// <summary>While pressed, a pan raises MouseMoveEvent, a drawn shape follows the mouse, and pressed items move or resize.</summary>
         protected override void OnPreviewMouseMove(MouseEventArgs e)
         {
             base.OnPreviewMouseMove(e);
-            if (_pressPoint == null || e.LeftButton != MouseButtonState.Pressed) return;
+            if (_pressPoint == null || (e.LeftButton != MouseButtonState.Pressed && e.MiddleButton != MouseButtonState.Pressed)) return;
             var point = e.GetPosition(this);
             if (IsDrawing) DrawShapeTo(point);
             else if (IsPanMode) RaiseCanvasEvent(DesignerCanvasEventType.MouseMoveEvent, this, clickedPoint: point);
+            else if (_dragItem != null) DragItemTo(point);
         }
 
-        /// <summary>The release ends a drawn shape, or gives a zoom tool its point (a click) or its rectangle (a drag).</summary>
+        /// <summary>
+        /// Past the drag distance, the change group opens (one undo entry per drag). A resize sets the pressed item's size (keeping
+        /// its aspect ratio) and raises ItemResized; a move shifts every selected item, the pressed one's left and top snapped to
+        /// the grid and to the smart guides, and raises ItemMoved.
+        /// </summary>
+        private void DragItemTo(Point point)
+        {
+            var delta = point - _pressPoint.Value;
+            if (_dragStart == null)
+            {
+                if (Math.Abs(delta.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(delta.Y) < SystemParameters.MinimumVerticalDragDistance) return;
+                CaptureMouse();
+                RaisePropertyChangingEventsForSelection(_resizing ? DesignerCanvasPropertyChangingType.Size : DesignerCanvasPropertyChangingType.Position);
+                _dragStart = SelectedItems.OfType<DesignerItem>().ToDictionary(i => i, ItemBounds);
+                _horizontalGuides.Clear();
+                _verticalGuides.Clear();
+                if (SmartGuidesEnabled) AddSmartGuidesHook(_horizontalGuides, _verticalGuides, true);
+            }
+            if (!_dragStart.TryGetValue(_dragItem, out var start)) return;
+            if (_resizing)
+            {
+                var width = Math.Max(1, start.Width + delta.X);
+                _dragItem.SaveCurrentSize();
+                _dragItem.Width = width;
+                _dragItem.Height = _dragItem.AspectRatio.HasValue ? width * _dragItem.AspectRatio.Value : Math.Max(1, start.Height + delta.Y);
+                _dragItem.UpdateLayout();
+                _dragItem.RaiseResizeEvent();
+                return;
+            }
+            var dx = Snap(start.Left + delta.X, SnapEngine.Origin.X, _verticalGuides) - start.Left;
+            var dy = Snap(start.Top + delta.Y, SnapEngine.Origin.Y, _horizontalGuides) - start.Top;
+            foreach (var pair in _dragStart) SetItemPosition(pair.Key, pair.Value.Left + dx, pair.Value.Top + dy);
+            RaiseDesignerCanvasChangedEvent(DesignerCanvasEventType.ItemMoved, _dragItem);
+        }
+
+        /// <summary>A position on the grid (when snapping to it), then on the nearest smart guide within reach.</summary>
+        private double Snap(double position, double origin, List<double> guides)
+        {
+            if (SnapToGridEnabled && SnapEngine.Increment > 0) position = origin + Math.Round((position - origin) / SnapEngine.Increment) * SnapEngine.Increment;
+            var near = guides.Where(g => Math.Abs(g - position) <= SmartGuideSnapDistance).OrderBy(g => Math.Abs(g - position));
+            return near.Any() ? near.First() : position;
+        }
+
+        /// <summary>Position and size of an item on the canvas, without rotation.</summary>
+        private Rect ItemBounds(DesignerItem item)
+        {
+            GetItemPosition(item, out var x, out var y);
+            item.GetItemPixelSize(out var width, out var height);
+            return new Rect(x, y, width, height);
+        }
+
+        /// <summary>The release ends a drawn shape, gives a zoom tool its point (a click) or its rectangle (a drag), or ends a move or resize.</summary>
         protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonUp(e);
@@ -445,6 +538,9 @@ namespace TeltaTro.MelsaNex.Controls
                 else
                     RaiseCanvasEvent(DesignerCanvasEventType.SelectArea, this, zoomRect: new Rect(start, point));
             }
+            else if (_dragStart != null) RaiseDesignerCanvasChangedEvent(_resizing ? DesignerCanvasEventType.EndResize : DesignerCanvasEventType.EndMove, _dragItem);
+            _dragItem = null;
+            _dragStart = null;
         }
 
         /// <summary>A line runs from the press to the point; other shapes fill the rectangle between them.</summary>
@@ -649,12 +745,9 @@ namespace TeltaTro.MelsaNex.Controls
         {
             rect = Rect.Empty;
             if (item == null) return false;
-            GetItemPosition(item, out var x, out var y);
-            var width = double.IsNaN(item.Width) ? item.ActualWidth : item.Width;
-            var height = double.IsNaN(item.Height) ? item.ActualHeight : item.Height;
-            rect = new Rect(x, y, width, height);
+            rect = ItemBounds(item);
             if (item.RotationAngle != 0)
-                rect = new RotateTransform(item.RotationAngle, x + width / 2, y + height / 2).TransformBounds(rect);
+                rect = new RotateTransform(item.RotationAngle, rect.X + rect.Width / 2, rect.Y + rect.Height / 2).TransformBounds(rect);
             return true;
         }
 
@@ -1196,7 +1289,7 @@ namespace TeltaTro.MelsaNex.Controls
         public RoundedRectangleCanvasShape() : base(null) { }
         public RoundedRectangleCanvasShape(Shape shape) : base(shape) { }
         public RoundedRectangleCanvasShape(ILayoutController controller, double radiusX, double radiusY, double width, double height)
-            : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height, RadiusX = radiusX, RadiusY = radiusY }) { TakeCurrentStyle(controller); }
+            : base(new System.Windows.Shapes.Rectangle { Width = width, Height = height, RadiusX = WpfHelper.InchesToWpfPixels(radiusX), RadiusY = WpfHelper.InchesToWpfPixels(radiusY) }) { TakeCurrentStyle(controller); }
         public override CanvasShape CreateInstance(ILayoutController controller) => controller == null ? new RoundedRectangleCanvasShape() : new RoundedRectangleCanvasShape(controller, 0.25, 0.25, 1, 1);
 
         public static Shape CreateNewRoundedRectangleShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height, double radiusX, double radiusY) =>
@@ -1247,17 +1340,16 @@ namespace TeltaTro.MelsaNex.Controls
             return new PathGeometry(new[] { figure });
         }
 
-        /// <summary>Moves the points so that the stroke's bounds start at (0,0), keeping the canvas position in Left/Top.</summary>
+        /// <summary>Moves the points so that they start at (0,0); Left/Top keep the canvas position of the stroke's outer edge.</summary>
         public override void InitTransforms()
         {
             var points = Points;
             if (points == null || points.Count == 0) return;
-            var half = LargestThickness / 2;
-            var minX = points.Min(p => p.X) - half;
-            var minY = points.Min(p => p.Y) - half;
+            var minX = points.Min(p => p.X);
+            var minY = points.Min(p => p.Y);
             if (minX == 0 && minY == 0) return;
-            Left += minX;
-            Top += minY;
+            Left += minX - LargestThickness / 2;
+            Top += minY - LargestThickness / 2;
             for (var i = 0; i < points.Count; i++) points[i] = new Point(points[i].X - minX, points[i].Y - minY);
         }
 
