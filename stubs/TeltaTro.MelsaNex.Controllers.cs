@@ -1,8 +1,8 @@
 // Stand-in for the host program's layout controller, not the real host: it implements
 // ILayoutController as the host would, each member plain. MapBasic commands are recorded in
 // MapBasicCommands and answered as not run, notifications do nothing (Enter and Escape go on to the
-// polyline key command, deactivation back to the layout), and queries return what the layout itself
-// holds or a default. Licence checks always answer false.
+// polyline key command, deactivation back to the layout), removing the selected frames goes to the
+// layout, and queries return what the layout itself holds or a default. Licence checks always answer false.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -124,7 +124,7 @@ namespace TeltaTro.MelsaNex.Controllers
         public bool HasMapLegends(IntPtr mapWin) => default;
         public void RefreshLegends(IntPtr mapWin) { }
         public void RemoveFrame(Int32 id) { }
-        public void RemoveSelectedFrames() { }
+        public void RemoveSelectedFrames() { Layout?.RemoveSelectedItems(); }
         public bool AddFrameByDragDrop(double x, double y, LayoutDragSource dragSource, string teltatroWorMb) => default;
         public void SetSelectedTextFramesAlignment(TextAlignment alignment) { }
         public void SetSelectedTextFramesLineSpacing(LineSpacing spacing) { }

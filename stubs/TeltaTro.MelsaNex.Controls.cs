@@ -383,11 +383,11 @@ namespace TeltaTro.MelsaNex.Controls
         /// <summary>Size of the corner that resizes an item, and distance at which a position snaps to a smart guide, in WPF pixels.</summary>
         private const double ResizeCornerSize = 8, SmartGuideSnapDistance = 5;
 
-        /// <summary>A press takes keyboard focus unless it is already inside; the right button marks the menu point; the middle button starts a pan.</summary>
+        /// <summary>A press takes keyboard focus unless it is on the focused element; the right button marks the menu point; the middle button starts a pan.</summary>
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseDown(e);
-            if (!IsKeyboardFocusWithin) Focus();
+            if (!(Keyboard.FocusedElement is UIElement focused && focused.IsMouseOver)) Focus();
             if (e.ChangedButton == MouseButton.Right) _menuPoint = e.GetPosition(this);
             if (e.ChangedButton != MouseButton.Middle || !IsPanMode) return;
             PanStartPoint = e.GetPosition(this);
@@ -435,7 +435,7 @@ namespace TeltaTro.MelsaNex.Controls
                 _pressPoint = null;
                 _dragItem = null;
                 _dragStart = null;
-                var item = FindDesignerItem(e.OriginalSource as DependencyObject);
+                var item = FindDesignerItem(e.OriginalSource as DependencyObject) ?? SelectedItems.OfType<DesignerItem>().FirstOrDefault(i => ItemBounds(i).Contains(point));
                 if (item == null) ClearDesignerItemSelection();
                 else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
                 {
@@ -477,12 +477,12 @@ namespace TeltaTro.MelsaNex.Controls
             if (_dragStart == null)
             {
                 if (Math.Abs(delta.X) < SystemParameters.MinimumHorizontalDragDistance && Math.Abs(delta.Y) < SystemParameters.MinimumVerticalDragDistance) return;
-                CaptureMouse();
                 RaisePropertyChangingEventsForSelection(_resizing ? DesignerCanvasPropertyChangingType.Size : DesignerCanvasPropertyChangingType.Position);
                 _dragStart = SelectedItems.OfType<DesignerItem>().ToDictionary(i => i, ItemBounds);
                 _horizontalGuides.Clear();
                 _verticalGuides.Clear();
                 if (SmartGuidesEnabled) AddSmartGuidesHook(_horizontalGuides, _verticalGuides, true);
+                Mouse.Capture(this, CaptureMode.SubTree);
             }
             if (!_dragStart.TryGetValue(_dragItem, out var start)) return;
             if (_resizing)
@@ -569,7 +569,7 @@ namespace TeltaTro.MelsaNex.Controls
         }
 
         public Point MinCanvasCoord { get; set; }
-        public Tool CurrentTool { get; set; } = Tool.Select;
+        public Tool CurrentTool { get; set; } = Tool.None;
         public bool IsZoomMode => CurrentTool == Tool.ZoomIn || CurrentTool == Tool.ZoomOut;
         public bool IsPanMode => CurrentTool == Tool.Pan;
         public Point PanStartPoint { get; set; }
@@ -1197,10 +1197,14 @@ namespace TeltaTro.MelsaNex.Controls
             return geometry;
         }
 
+        /// <summary>The shape's outline without stroke and before ScaleTransform, which Shape's size already includes.</summary>
         protected virtual Geometry GetGeometry()
         {
             var half = LargestThickness / 2;
-            var rect = new Rect(half, half, Math.Max(0, Width - 2 * half), Math.Max(0, Height - 2 * half));
+            var scale = ScaleTransform as ScaleTransform;
+            var scaleX = scale?.ScaleX ?? 1;
+            var scaleY = scale?.ScaleY ?? 1;
+            var rect = new Rect(half / scaleX, half / scaleY, Math.Max(0, Width - 2 * half) / scaleX, Math.Max(0, Height - 2 * half) / scaleY);
             return new RectangleGeometry(rect);
         }
 
@@ -1266,11 +1270,7 @@ namespace TeltaTro.MelsaNex.Controls
         public static Shape CreateNewEllipseShape(WpfBrush brush, WpfPen pen, double penWidth, double width, double height) =>
             new Ellipse { Fill = brush?.Brush, Stroke = pen?.WpfPenPasses[0].Brush, StrokeThickness = penWidth, Width = width, Height = height };
 
-        protected override Geometry GetGeometry()
-        {
-            var half = LargestThickness / 2;
-            return new EllipseGeometry(new Rect(half, half, Math.Max(0, Width - 2 * half), Math.Max(0, Height - 2 * half)));
-        }
+        protected override Geometry GetGeometry() => new EllipseGeometry(((RectangleGeometry)base.GetGeometry()).Rect);
     }
 
     public class RectangleCanvasShape : CanvasShape
