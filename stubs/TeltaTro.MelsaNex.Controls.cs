@@ -383,11 +383,11 @@ namespace TeltaTro.MelsaNex.Controls
         /// <summary>Size of the corner that resizes an item, and distance at which a position snaps to a smart guide, in WPF pixels.</summary>
         private const double ResizeCornerSize = 8, SmartGuideSnapDistance = 5;
 
-        /// <summary>A press takes keyboard focus unless it is on the focused element; the right button marks the menu point; the middle button starts a pan.</summary>
+        /// <summary>A press takes keyboard focus when focus is outside the canvas or on an element of it that is not under the mouse; the right button marks the menu point; the middle button starts a pan.</summary>
         protected override void OnPreviewMouseDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseDown(e);
-            if (!(Keyboard.FocusedElement is UIElement focused && focused.IsMouseOver)) Focus();
+            if (!IsKeyboardFocusWithin || !(Keyboard.FocusedElement is UIElement focused && focused.IsMouseOver)) Focus();
             if (e.ChangedButton == MouseButton.Right) _menuPoint = e.GetPosition(this);
             if (e.ChangedButton != MouseButton.Middle || !IsPanMode) return;
             PanStartPoint = e.GetPosition(this);
