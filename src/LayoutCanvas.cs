@@ -912,6 +912,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             }
 
             var viewport = new Rect(this.ScrollOwner.HorizontalOffset, this.ScrollOwner.VerticalOffset, this.ScrollOwner.ViewportWidth, this.ScrollOwner.ViewportHeight);
+            // The target comes in the visual's own space; the viewport is in zoomed canvas pixels.
+            rectangle = LayoutTransform.TransformBounds(visual.TransformToAncestor(this).TransformBounds(rectangle));
             // The target grows by 5 on every side, so it does not end up flush with the viewport
             // edge. The inflated rectangle is what gets returned.
             rectangle.Inflate(5, 5);
@@ -926,7 +928,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 }
                 else if (rectangle.Right > viewport.Right)
                 {
-                    this.SetHorizontalOffset(rectangle.Right);
+                    this.SetHorizontalOffset(rectangle.Right - viewport.Width);
                 }
             }
 
@@ -938,7 +940,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 }
                 else if (rectangle.Bottom > viewport.Bottom)
                 {
-                    this.SetVerticalOffset(rectangle.Bottom);
+                    this.SetVerticalOffset(rectangle.Bottom - viewport.Height);
                 }
             }
 

@@ -380,7 +380,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
          bool wantsArrowKey = false;
          // Arrow keys are claimed only while a map frame is active, so the map can pan with them
          // even when focus is elsewhere.
-         if( CurrentPage.HasActiveMapFrame)
+         if( CurrentPage?.HasActiveMapFrame == true)
          {
             switch( key)
             {

@@ -507,12 +507,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         private void LayoutPagesViewCurrentChanged(object sender, EventArgs e)
         {
-            if ((LayoutPages != null) && (null != LayoutPagesView))
+            if ((LayoutPages != null) && (LayoutPages.Count > 0) && (null != LayoutPagesView))
             {
                 // CurrentPosition is -1 when the view has no current item, so it is raised to 0
                 // before indexing LayoutPages.
                 int currentViewPage = Math.Max(0, LayoutPagesView.CurrentPosition);
-                currentViewPage = Math.Min(currentViewPage, LayoutPages.Count);
+                currentViewPage = Math.Min(currentViewPage, LayoutPages.Count - 1);
 
                 // if it is already the child, just return.
                 if (LayoutCanvasBorder.Child == LayoutPages[currentViewPage].LayoutScrollViewer)

@@ -415,9 +415,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             int size = GridSizeHelper.GetGridSizeCount(GridUnit);
 
             // An empty menu, or one shorter than the standard list for the current unit, is left
-            // as it is.
+            // as it is; the index and the echo flag are still restored.
             if (menuSize == 0 || menuSize < size)
             {
+                GridSizeIndex = oldIndex;
+                _echoGridSizeMapBasic = oldValue;
                 return;
             }
 

@@ -1141,12 +1141,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                     double heightInches;
                     if (GetItemSize(itemNum, this.PageIndex, out widthInches, out heightInches))
                     {
-                        // The item number, position and size are in inches, but BringIntoView
-                        // needs a rectangle in WPF pixels.
+                        // The size is in inches, but BringIntoView needs a rectangle in WPF
+                        // pixels, in the item's own space, so it starts at the item's origin.
                         this.GetDesignerItem(itemNum, this.PageIndex).BringIntoView(
                             new Rect(
-                                WpfHelper.InchesToWpfPixels(xInches),
-                                WpfHelper.InchesToWpfPixels(yInches),
+                                0,
+                                0,
                                 WpfHelper.InchesToWpfPixels(widthInches),
                                 WpfHelper.InchesToWpfPixels(heightInches)));
                     }

@@ -1786,8 +1786,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                     // frame bounding rectangle - All parameters are in WPF pixels. Result in Device pixels.
                     int frameOuterRight = frameXDevice + clippedWidth;
                     int frameOuterBottom = frameYDevice + clippedHeight;
-                    int canvasEdgeRight = visibleCanvasRightDevice - canvasLeftDevice;
-                    int canvasEdgeBottom = visibleCanvasBottomDevice - canvasTopDevice;
+                    int canvasEdgeRight = visibleCanvasRightDevice;
+                    int canvasEdgeBottom = visibleCanvasBottomDevice;
 
                     if ((frameOuterRight < canvasLeftDevice) || (frameOuterBottom < canvasTopDevice) ||
                         (frameXDevice > canvasEdgeRight) ||
@@ -4059,14 +4059,14 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
                 ShapeFrameControl shapeFrameControl = new ShapeFrameControl(Controller, canvasShape);
                 DesignerItem frame = AddFrameEx(shapeFrameControl, layoutFrameProperties);
-                // The undo entry and the controller notice are issued even when the frame could
-                // not be added.
-                LayoutControl?.AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, -1);
-
-                Controller.NotifyFrameAdded(shapeFrameControl);
 
                 if (frame != null)
                 {
+                    // The undo entry and the controller notice are issued only for a frame that
+                    // was added.
+                    LayoutControl?.AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, -1);
+
+                    Controller.NotifyFrameAdded(shapeFrameControl);
                     shapeFrameControl.SetShapeMinimums();
                     DeselectAll();
                     // On success, a fresh shape of the same kind is armed and draw mode stays on,
@@ -4097,7 +4097,10 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             try
             {
-                AddFrameEx(shapeFrameControl, layoutFrameProperties.X1, layoutFrameProperties.Y1, layoutFrameProperties.Width, layoutFrameProperties.Height, layoutFrameProperties.Name, layoutFrameProperties.ZIndex, frameIndex: frameIndex);
+                if (AddFrameEx(shapeFrameControl, layoutFrameProperties.X1, layoutFrameProperties.Y1, layoutFrameProperties.Width, layoutFrameProperties.Height, layoutFrameProperties.Name, layoutFrameProperties.ZIndex, frameIndex: frameIndex) == null)
+                {
+                    return null;
+                }
                 shapeFrameControl.SetShapeMinimums();
                 // Frames added from code leave draw mode off, unlike frames drawn by the user.
                 TurnDrawModeOff();
@@ -4401,11 +4404,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Add a CustomFrameControl that represent an InternalAddInCustomFrame created within Teltatro Pro without an
         /// external add-in loaded. The added CustomFrameControl just shows the XPS document user defined via InternalAddInCustomFrame
         /// </summary>
-        private void AddNoAddinCustomFrameControl(IInternalAddInCustomFrame customFrame, IDocumentPaginatorSource inactiveContent)
+        private bool AddNoAddinCustomFrameControl(IInternalAddInCustomFrame customFrame, IDocumentPaginatorSource inactiveContent)
         {
             if (customFrame == null)
             {
-                return;
+                return false;
             }
             customFrame.LayoutPageScale = Scale;
 
@@ -4420,7 +4423,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 customFrameControl.InactiveContent = inactiveContent;
                 AddCustomFrame(customFrameControl, customFrame);
                 customFrameControl.IsNoAddin = true;
+                return customFrameControl.HostingDesignerItem != null;
             }
+            return false;
         }
 
         private void AddCustomFrame(ICustomFrameControl newFrame, IInternalAddInCustomFrame customFrame)
@@ -4460,10 +4465,10 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 newFrame.HostingDesignerItem = AddFrameEx((UserControl)newFrame, properties, customFrame.PreserveAspect);
                 if (newFrame.HostingDesignerItem != null)
                 {
-                    // Tools reset only on success, but the controller is notified either way.
+                    // Tools reset and the controller is notified only on success.
                     ResetToolDefaults();
+                    Controller.NotifyFrameAdded(newFrame);
                 }
-                Controller.NotifyFrameAdded(newFrame);
             }
             catch (Exception) { }
         }
@@ -4517,8 +4522,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             noAddInCustomFrame.ZIndex = layoutFrameProperties.ZIndex;
             IDocumentPaginatorSource inactiveContent = noAddInCustomFrame.GetInactiveContent();
-            AddNoAddinCustomFrameControl(noAddInCustomFrame, inactiveContent);
-            return true;
+            return AddNoAddinCustomFrameControl(noAddInCustomFrame, inactiveContent);
         }
     }
 }

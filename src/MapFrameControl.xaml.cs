@@ -208,6 +208,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                         Bitmap bitmap = Controller.CreateRasterFrameWindow(_activeContent.FrameWin, width, height);
                         if (bitmap != null)
                         {
+                            // The snapshot it replaces is released; the image shown was copied from it.
+                            _inactiveContent?.Dispose();
                             _inactiveContent = bitmap;
                             NotifyPropertyChanged("ScaledWidth");
                             NotifyPropertyChanged("ScaledHeight");
@@ -221,17 +223,25 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                             // Dirty events are suspended around the contents notification so
                             // refreshing the snapshot does not mark the workspace as changed.
                             Controller.SuspendWorkspaceDirtyEvents(true);
-                            Controller.NotifyWinContentsChanged();
-                            Controller.SuspendWorkspaceDirtyEvents(false);
+                            try
+                            {
+                                Controller.NotifyWinContentsChanged();
+                            }
+                            finally
+                            {
+                                Controller.SuspendWorkspaceDirtyEvents(false);
+                            }
                             fSuccess = true;
                         }
                     }
-
-                    _updatingInactiveContent = false;
                 }
                 catch (ArgumentNullException)
                 {
                     fSuccess = false;
+                }
+                finally
+                {
+                    _updatingInactiveContent = false;
                 }
             }
 
@@ -401,6 +411,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                         _activeContent.Dispose();
                         _activeContent = null;
                     }
+
+                    _inactiveContent?.Dispose();
+                    _inactiveContent = null;
                 }
 
                 _isDisposed = true;
@@ -418,7 +431,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             base.Resize(width, height);
             // Keeps the live map window the same size as the frame.
-            _activeContent.ResizeWindow(width, height);
+            _activeContent?.ResizeWindow(width, height);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout.UndoRedo
             var snapToGridState = false;
             // Snapping is off while stored coordinates are applied so the exact earlier position
             // comes back, then it is switched on again if it was on before.
-            var layoutCanvas = _layoutView.GetLayoutCanvasForPage(_layoutView.PageIndex);
+            var layoutCanvas = _layoutView.GetLayoutCanvasForPage(_pageIndex);
             if (layoutCanvas != null)
             {
                 snapToGridState = layoutCanvas.SnapToGridEnabled;
