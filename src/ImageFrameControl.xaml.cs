@@ -318,7 +318,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 			return ValidDimension(width) && ValidDimension(height);
 		}
 
-		private void ValididateMaxDimensions(ImageSource source)
+		private void ValidateMaxDimensions(ImageSource source)
 		{
 			var width = _maxDimensions.Width;
 			var height = _maxDimensions.Height;
@@ -356,7 +356,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 					// don't have access at this stage hence, these dpi values may not be correct on a print
 					_frameDpi.X = bf.DpiX <= 1 && bf.PixelWidth > 0 ? bf.Width / bf.PixelWidth : bf.DpiX;
 					_frameDpi.Y = bf.DpiY <= 1 && bf.PixelHeight > 0 ? bf.Height / bf.PixelHeight : bf.DpiY;
-					ValididateMaxDimensions(bf);
+					ValidateMaxDimensions(bf);
 				}
 			}
 			catch (Exception ex)
@@ -445,15 +445,15 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		private static ImageSource CreateResizedImage(ImageSource source, Size size)
 		{
 			var rect = new Rect(0, 0, size.Width, size.Height);
-			var group1 = new DrawingVisual();
-			using (var dc = group1.RenderOpen())
+			var visual = new DrawingVisual();
+			using (var dc = visual.RenderOpen())
 			{
 				dc.DrawImage(source, rect);
 			}
 			// The target is rounded to whole pixels, so 399.6 becomes 400.
 			var rtb = new RenderTargetBitmap((int)Math.Round(rect.Width), (int)Math.Round(rect.Height),
 				WpfHelper.GetWpfDeviceIndPixel, WpfHelper.GetWpfDeviceIndPixel, PixelFormats.Default);
-			rtb.Render(group1);
+			rtb.Render(visual);
 			rtb.Freeze();
 			return rtb;
 		}

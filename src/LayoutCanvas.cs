@@ -977,7 +977,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             bool bItemDeleted = false;
 
-            var t = new List<DesignerItem>();
+            var itemsToRemove = new List<DesignerItem>();
             // Items are collected first and removed afterwards, because RemoveItem changes
             // Children. The backward walk takes the topmost items first.
             for (int i = Children.Count - 1; i >= 0; i--)
@@ -986,14 +986,14 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     if (!onlySelectedItems || item.IsSelected)
                     {
-                        t.Add(item);
+                        itemsToRemove.Add(item);
                     }
                 }
             }
 
-            foreach (var f in t)
+            foreach (var itemToRemove in itemsToRemove)
             {
-                RemoveItem(f, dispose: true);
+                RemoveItem(itemToRemove, dispose: true);
                 bItemDeleted = true;
             }
 
@@ -1054,9 +1054,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         public void SelectAll()
         {
-            foreach (var dI in Children.OfType<DesignerItem>())
+            foreach (var designerItem in Children.OfType<DesignerItem>())
             {
-                AddDesignerItemToSelection(dI);
+                AddDesignerItemToSelection(designerItem);
             }
         }
 
@@ -1263,12 +1263,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         }
 
         /// <summary>
-        /// Evenly distribute items either across the page (if distibuteTo specifies some kind of page) or
+        /// Evenly distribute items either across the page (if distributeTo specifies some kind of page) or
         /// within the bounding box of the current selection.
         /// </summary>
         /// <param name="distributeHow">Distribute horizontally or vertically.</param>
-        /// <param name="distibuteTo">Full page or only within selection.</param>
-        public void DistributeSelectedItems(DistributeHow distributeHow, DistibuteTo distibuteTo)
+        /// <param name="distributeTo">Full page or only within selection.</param>
+        public void DistributeSelectedItems(DistributeHow distributeHow, DistibuteTo distributeTo)
         {
             if (SelectedItems.Count <= 1)
             {
@@ -1284,7 +1284,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             //    Width/Height is from left/top of first to left/top of last.
             //    Distance to distribute across is Width/Height minus the total width/height of all frames
             Rect distRect;
-            if (distibuteTo == DistibuteTo.Page)
+            if (distributeTo == DistibuteTo.Page)
             {
                 // Distribute across entire page.
                 distRect = new Rect(PageMargin.Left, PageMargin.Top, UsablePageWidth, UsablePageHeight);
@@ -1337,7 +1337,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 // free, giving gaps of 400 / 2 = 200 and lefts at x, x+300 and x+600. With two
                 // items the free space is not divided, so the second item lands back at its own
                 // left.
-                if (distibuteTo == DistibuteTo.Page)
+                if (distributeTo == DistibuteTo.Page)
                 {
                     // In page mode there is also a gap before the first and after the last item.
                     // Example: usable width 700 with three items 100 wide leaves 400 free, 400 / 4
@@ -1365,7 +1365,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 // frames out across the bounding box and it isn't big enough.
                 delta.Y = distRect.Height - totalSize.Height;
 
-                if (distibuteTo == DistibuteTo.Page)
+                if (distributeTo == DistibuteTo.Page)
                 {
                     delta.Y /= (items.Count + 1);
                     currentPoint.Y += delta.Y; // nothing to move at top edge

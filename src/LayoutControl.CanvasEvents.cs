@@ -43,15 +43,15 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             // frame being moved
             case DesignerCanvasEventType.ItemMoved:
                // zoom control needs to be refreshed for some reason
-               ((FrameworkElement)ZoomControl).GetBindingExpression(ZoomControl.ZoomLevelProperty)?.UpdateTarget();
+               ZoomControl.GetBindingExpression(ZoomControl.ZoomLevelProperty)?.UpdateTarget();
                ZoomControl.RefreshControls();
                break;
 
             // frame is being resized; also works for legend height changes
             case DesignerCanvasEventType.ItemResized:
             {
-               var dce = e as DesignerItemResizedEventArgs;
-               var item = dce?.Item;
+               var resizedArgs = e as DesignerItemResizedEventArgs;
+               var item = resizedArgs?.Item;
 
                if (item != null)
                {
@@ -63,8 +63,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                   {
                      if (item.Content is IFrame frame)
                      {
-                        var newWidth = dce.NewSize.Width;
-                        var newHeight = dce.NewSize.Height;
+                        var newWidth = resizedArgs.NewSize.Width;
+                        var newHeight = resizedArgs.NewSize.Height;
                         frame.Resize(newWidth, newHeight);
                         Controller.NotifyFrameResized(frame);
                      }
@@ -815,7 +815,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
       #endregion labels
 
-      public IFrame AddEmptyFrame( double x, double y, double width, double height, int zIndex = Int32.MaxValue)
+      public IFrame AddEmptyFrame( double x, double y, double width, double height, int zIndex = DefaultZindex)
       {
          var layoutFrameProperties = new LayoutFrameProperties( CurrentPage.MinCoordInches)
          {
@@ -829,7 +829,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
          return AddEmptyFrame( layoutFrameProperties);
          }
 
-      public IActivatableFrame AddMapFrame(IntPtr srcWinId, double x, double y, double width, double height, int zIndex = Int32.MaxValue)
+      public IActivatableFrame AddMapFrame(IntPtr srcWinId, double x, double y, double width, double height, int zIndex = DefaultZindex)
       {
          IActivatableFrame mapFrame = null;
          // Failures are swallowed and reported only as a null result, because this entry point is
@@ -854,7 +854,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
          return mapFrame;
       }
 
-      public IActivatableFrame AddFrame(UserControl userControl, double x, double y, double width, double height, int zIndex = Int32.MaxValue)
+      public IActivatableFrame AddFrame(UserControl userControl, double x, double y, double width, double height, int zIndex = DefaultZindex)
       {
          IActivatableFrame frame = null;
          try
@@ -876,7 +876,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
          return frame;
       }
 
-      public bool AddTextFrame(ITextFrameControl textFrame, double x, double y, double width, double height, bool isUiCreated, int zIndex = Int32.MaxValue)
+      public bool AddTextFrame(ITextFrameControl textFrame, double x, double y, double width, double height, bool isUiCreated, int zIndex = DefaultZindex)
       {
          bool result = false;
 
@@ -900,7 +900,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
          return result;
       }
 
-      public bool AddImageFrame(ImageFrameControl imageFrameControl, double x, double y, double width, double height, int zIndex = Int32.MaxValue)
+      public bool AddImageFrame(ImageFrameControl imageFrameControl, double x, double y, double width, double height, int zIndex = DefaultZindex)
       {
          bool result = false;
 

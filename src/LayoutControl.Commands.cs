@@ -307,14 +307,14 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             base.OnPreviewMouseWheel(e);
 
-            IActivatableFrame ifr = GetActiveFrame();
-            if (ifr != null)
+            IActivatableFrame activeFrame = GetActiveFrame();
+            if (activeFrame != null)
             {
-                Controller.SetFrontWindow(ifr, ifr.Active, false);
-                ifr.OnFrameControlPreviewMouseWheel(e);
+                Controller.SetFrontWindow(activeFrame, activeFrame.Active, false);
+                activeFrame.OnFrameControlPreviewMouseWheel(e);
                 if (!e.Handled)//drop it on the floor.
                 {
-                    UIElement ui = ifr as UIElement;
+                    UIElement ui = activeFrame as UIElement;
                     if (ui != null && !ui.IsMouseOver)
                     {
                         e.Handled = true;

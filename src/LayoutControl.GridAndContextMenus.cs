@@ -1217,8 +1217,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             get
             {
-                return _distHorizonallyCommand ??
-                       (_distHorizonallyCommand = new RelayCommand(ExecuteDistributeHorizontally,
+                return _distHorizontallyCommand ??
+                       (_distHorizontallyCommand = new RelayCommand(ExecuteDistributeHorizontally,
                            CanExecuteDistributeCommands));
             }
         }

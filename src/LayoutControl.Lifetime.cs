@@ -546,7 +546,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 					_redoCommand = null;
 					_zoomLayoutToHundredPercentCommand = null;
 					_toggleSmartGuidesCommand = null;
-					_distHorizonallyCommand = null;
+					_distHorizontallyCommand = null;
 					_distVerticallyCommand = null;
 				}
 

@@ -636,7 +636,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             // Only the first page, or any page while LayoutPagesVM is null, gets _initialGridSize;
             // every later page is initialized with a null grid size.
-            int? gridSize = (null != LayoutPagesVM && 1 != LayoutPagesVM.PageCount) ? null : (int?)_initialGridSize;
+            int? gridSize = (null != LayoutPagesVM && 1 != LayoutPagesVM.PageCount) ? null : _initialGridSize;
             page.Init(Resources, gridSize);
             SetDefaultLayoutContextMenu();
 
@@ -677,10 +677,10 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// when the addin fails.
         /// </summary>
         /// <returns>True or False</returns>
-        public bool AddNoAddinCustomFrame(string addinMbxFileName, string seriliazedFileName, string xpsFileName, LayoutFrameProperties layoutFrameProperties)
+        public bool AddNoAddinCustomFrame(string addinMbxFileName, string serializedFileName, string xpsFileName, LayoutFrameProperties layoutFrameProperties)
         {
             // False when no page is current.
-            return CurrentPage != null && CurrentPage.AddNoAddinCustomFrame(addinMbxFileName, seriliazedFileName, xpsFileName, layoutFrameProperties);
+            return CurrentPage != null && CurrentPage.AddNoAddinCustomFrame(addinMbxFileName, serializedFileName, xpsFileName, layoutFrameProperties);
         }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
 		private RelayCommand _alignVerticalCenterCommand;
 
-		private RelayCommand _distHorizonallyCommand;
+		private RelayCommand _distHorizontallyCommand;
 
 		private const string strPage = "Page";
 		private RelayCommand _distVerticallyCommand;
@@ -335,9 +335,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/***********************************************************************/
 		///<summary>
 		///RemoveItems - Takes a list of indices to remove from the LayoutPage.
-		///Code uses passed in index to find the MistshapeCanvas.Children object
+		///Code uses passed in index to find the LayoutCanvas.Children object
 		///corresponding to that index. Then this new list is passed
-		///to RemoveItems(List<MistershapeCanvas.Children> list)
+		///to RemoveItems(List<LayoutCanvas.Children> list)
 		///Used for deleting one or many items at one time.
 		/// </summary>
 		public void RemoveItems(List<int> indices, int layoutPageIndex)
@@ -392,9 +392,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 				return false;
 			}
 			int pageIndex;
-			int framteId = GetItemNumAndPageIndex(frame, out pageIndex);
+			int frameId = GetItemNumAndPageIndex(frame, out pageIndex);
 			// Reports false when no controller is attached, which makes every frame non-undoable.
-			return Controller?.CanUndoFrameRemoval(framteId, pageIndex) ?? false;
+			return Controller?.CanUndoFrameRemoval(frameId, pageIndex) ?? false;
 		}
 
 		/***********************************************************************/
@@ -577,12 +577,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		{
 			if(designerItem != null)
 			{
-				var scFC = designerItem.Content as IShapeFrameControl;
-				if(scFC != null)
+				var shapeFrame = designerItem.Content as IShapeFrameControl;
+				if(shapeFrame != null)
 				{
 					// Shape frames keep their own line style apart from the item's border pen, so
 					// the shape's pen is returned here.
-					wpfPen = scFC.GetShapeLineStyle();
+					wpfPen = shapeFrame.GetShapeLineStyle();
 				}
 				else
 				{
@@ -610,10 +610,10 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		{
 			if(designerItem != null)
 			{
-				var scFC = designerItem.Content as IShapeFrameControl;
-				if(scFC != null)
+				var shapeFrame = designerItem.Content as IShapeFrameControl;
+				if(shapeFrame != null)
 				{
-					fillBrush = scFC.GetShapeBackgroundBrush();
+					fillBrush = shapeFrame.GetShapeBackgroundBrush();
 				}
 				else
 				{
@@ -741,12 +741,12 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 			if(designerItem != null)
 			{
 				bool bUsingRealMinimumDims = false;
-				var sfUIE = designerItem.Content as ShapeFrameControl;
-				if(sfUIE != null)
+				var shapeFrame = designerItem.Content as ShapeFrameControl;
+				if(shapeFrame != null)
 				{
 					// Shape frames may supply their own minimums. If they do not, the generic item
 					// minimums are used instead.
-					bUsingRealMinimumDims = sfUIE.GetMinDimensions(out minWidth, out minHeight);
+					bUsingRealMinimumDims = shapeFrame.GetMinDimensions(out minWidth, out minHeight);
 				}
 
 				//For all non-ShapeFrameControl items and also for shapeFrames that don't implement shapeMinDims.

@@ -252,7 +252,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         public int GetItemNum(IFrame iFrame, int layoutPageIndex)
         {
             // -1 means that either the page or the frame was not found.
-            var iItemNum = -1;
+            var iItemNum = ItemIdNotExist;
 
             var page = GetPage(layoutPageIndex);
             if (page != null)
@@ -979,12 +979,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             if (designerItem != null)
             {
-                int pageIndex;
                 // The page index from this lookup is not used. Only the item number is returned.
-                return this.GetItemNumAndPageIndex(designerItem.Content as IFrame, out pageIndex);
+                return this.GetItemNumAndPageIndex(designerItem.Content as IFrame, out _);
             }
 
-            return -1;
+            return ItemIdNotExist;
         }
 
         public string GetLegendFrameName(LegendControl legend)
@@ -1167,8 +1166,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </remarks>
         private DesignerItem GetDesignerItemForLegendControl(LegendControl legend)
         {
-            LayoutCanvas layoutCanvas;
-            return LayoutPages.GetDesignerItemForLegendControl(legend, out layoutCanvas);
+            return LayoutPages.GetDesignerItemForLegendControl(legend, out _);
         }
 
         /// <summary>

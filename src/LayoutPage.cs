@@ -2461,7 +2461,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             DesignerItem designerItem = GetDesignerItem(itemNum);
             // Null when the aspect ratio is not fixed or the item is missing.
-            return LayoutCanvas == null || designerItem == null ? (double?)null : designerItem.AspectRatio;
+            return LayoutCanvas == null || designerItem == null ? null : designerItem.AspectRatio;
         }
 
         public int GetItemNum(IFrame iFrame)
@@ -3534,7 +3534,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                         Width = WpfHelper.InchesToWpfPixels(layoutFrameProperties.Width),
                         Height = WpfHelper.InchesToWpfPixels(layoutFrameProperties.Height),
                         SnapsToDevicePixels = true,
-                        AspectRatio = fixAspectRatio ? (layoutFrameProperties.Height / layoutFrameProperties.Width) : (double?)null,
+                        AspectRatio = fixAspectRatio ? (layoutFrameProperties.Height / layoutFrameProperties.Width) : null,
                         ItemName = layoutFrameProperties.Name,
                         Metadata = layoutFrameProperties.Metadata,
                         RotationAngle = layoutFrameProperties.RotationAngle,

@@ -75,7 +75,6 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                         if (p != null)
                         {
                             p.Dispose();
-                            p = null;
                         }
                         this.RemoveAt(Count - 1);
                     }

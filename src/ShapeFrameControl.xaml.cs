@@ -331,7 +331,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout {
             if (wpfPen != null) {
                 // get the largest thickness
                 double largestThickness = CanvasShape.LargestThickness;
-                double broderWidthOffset = largestThickness / 2.0;
+                double borderWidthOffset = largestThickness / 2.0;
 
                 // A null pen is ignored entirely, so the current stroke and bounds stay as they
                 // are.
@@ -342,8 +342,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout {
                     // Example: an item at left 10 and width 24 with an old 4 px stroke gives
                     // geometry bounds at left 12 and width 20. The shape then adds the new
                     // stroke's area around those bounds.
-                    var newLeft = Canvas.GetLeft(HostingDesignerItem) + broderWidthOffset;
-                    var newTop = Canvas.GetTop(HostingDesignerItem) + broderWidthOffset;
+                    var newLeft = Canvas.GetLeft(HostingDesignerItem) + borderWidthOffset;
+                    var newTop = Canvas.GetTop(HostingDesignerItem) + borderWidthOffset;
 
                     // when a borded thickness has changed, we need to resize the frame and canvasShape.Shape to accomodate the changed MBR
                     // of the shape geometry plus additional area of that thickness (otherwise, at edges of the shape, the antialiased thickness

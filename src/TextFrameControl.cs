@@ -883,15 +883,15 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // A null value converts to false, so a non-reversed converter shows Collapsed for it.
-            bool visbility = System.Convert.ToBoolean(value);
+            bool visibility = System.Convert.ToBoolean(value);
             if (IsReversed)
             {
-                visbility = !visbility;
+                visibility = !visibility;
             }
 
             // Collapsed rather than Hidden, so the inactive box takes no layout space and the edit
             // box and text block can share one grid cell.
-            return visbility ? Visibility.Visible : Visibility.Collapsed;
+            return visibility ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

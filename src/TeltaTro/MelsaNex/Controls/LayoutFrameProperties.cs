@@ -171,7 +171,7 @@ namespace TeltaTro.MelsaNex.Controls
                 // Height's change is announced before Width's. If the derived height is refused,
                 // the width still changes on its own.
                 if (ItemAspectRatio != null)
-                    RecalculateHeigthFromAspectRatio();
+                    RecalculateHeightFromAspectRatio();
 
                 NotifyPropertyChanged("Width");
             }
@@ -418,7 +418,7 @@ namespace TeltaTro.MelsaNex.Controls
         /// Called only from the Width and Height setters. Each helper writes through the other
         /// setter, so that setter's limits and notifications still apply.
         /// </summary>
-        private void RecalculateHeigthFromAspectRatio()
+        private void RecalculateHeightFromAspectRatio()
         {
             if (ItemAspectRatio != null)
                 Height = ItemAspectRatio.Value * Width;
