@@ -532,7 +532,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             if ((e.LeftButton == MouseButtonState.Pressed) && this.OverrideCursor == Cursors.IBeam)
             {
                 Point p = e.GetPosition(this);
-                if (System.Windows.Media.VisualTreeHelper.HitTest(this, p) != null)
+                if (VisualTreeHelper.HitTest(this, p) != null)
                 {
                     // Start a group event to ensure it's deleted (and any other important stuff).
                     Controller?.BeginFrameChangeGroup(DesignerCanvasPropertyChangingType.ShapeDefaults);

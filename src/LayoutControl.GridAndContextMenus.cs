@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -841,7 +842,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Observe collection changed notifications.
         /// </summary>
-        private void OnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e == null)
                 return;
@@ -850,9 +851,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 var action = e.Action;
                 // Only removals are handled. Each removed item must be a LayoutPage, since the
                 // cast throws otherwise.
-                if (action != System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+                if (action != NotifyCollectionChangedAction.Add)
                 {
-                    if ((action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove) && (e.OldItems != null) && (e.OldItems.Count > 0))
+                    if ((action == NotifyCollectionChangedAction.Remove) && (e.OldItems != null) && (e.OldItems.Count > 0))
                     {
                         // Remove the old pages
                         foreach (object o in e.OldItems)

@@ -23,7 +23,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 	{
 		#region Declarations
 
-		TeltaTro.MelsaNex.Controls.GridSizeHelper.GridUnit _gridUnit = GridSizeHelper.GridUnit.Inches;
+		GridSizeHelper.GridUnit _gridUnit = GridSizeHelper.GridUnit.Inches;
 		int _gridSizeIndex = 3;
 		bool _echoGridSizeMapBasic = true;
 		GridLength _thumbnailColumnWidth = new GridLength(0, GridUnitType.Pixel);
@@ -678,7 +678,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/// <param name="gridUnit">unit of measurement</param>
 		/// <param name="unitDisplayName">unit of measurement display string</param>
 		/// <param name="unitMapBasicName">unit of measurement mapbasic string</param>
-		public void SetGridUnit(TeltaTro.MelsaNex.Controls.GridSizeHelper.GridUnit gridUnit, string unitDisplayName, string unitMapBasicName)
+		public void SetGridUnit(GridSizeHelper.GridUnit gridUnit, string unitDisplayName, string unitMapBasicName)
 		{
 			if (unitDisplayName == null || CurrentPage == null)
 				return;
@@ -791,7 +791,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/// Get the selected symbols
 		/// </summary>
 		/// <returns></returns>
-		public System.Collections.Generic.List<DesignerItem> GetSelectedSymbols()
+		public List<DesignerItem> GetSelectedSymbols()
 		{
 			if (CurrentPage==null)
 				return new List<DesignerItem>();
@@ -804,7 +804,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 		/// Get the selected items
 		/// </summary>
 		/// <returns></returns>
-		public System.Collections.Generic.List<DesignerItem> GetSelectedItems()
+		public List<DesignerItem> GetSelectedItems()
 		{
 			if (CurrentPage == null)
 				return new List<DesignerItem>();

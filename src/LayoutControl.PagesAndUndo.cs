@@ -1,4 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using TeltaTro.MelsaNex.Controls.Layout.Properties;
+using TeltaTro.MelsaNex.UndoRedo;
 
 namespace TeltaTro.MelsaNex.Controls.Layout
 #pragma warning disable RCS1036 // Remove unnecessary blank line.
@@ -35,7 +43,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         private void ExecuteLayoutOptions(object o)
         {
-            TeltaTro.MelsaNex.Controls.Layout.View.LayoutOptionsDialog dialog = new View.LayoutOptionsDialog(CurrentPage?.Controller);
+            View.LayoutOptionsDialog dialog = new View.LayoutOptionsDialog(CurrentPage?.Controller);
             // With no page or controller the dialog is shown with IntPtr.Zero as its owner handle.
             dialog.ShowModalDialog(CurrentPage?.Controller?.GetDialogOwner() ?? System.IntPtr.Zero, true);
         }
@@ -63,7 +71,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     // An undo entry is recorded only when the page actually added the frame;
                     // frameIndex is passed through unchanged, -1 by default.
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
 
@@ -82,7 +90,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 rectIFrame = CurrentPage.AddRectangleFrame(layoutFrameProperties, frameIndex);
                 if (rectIFrame != null)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
 
@@ -96,7 +104,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="points">The points for the frame.</param>
         /// <param name="frameIndex">The designer item index.</param>
         /// <returns>Frame that was added.</returns>
-        public IFrame AddPolylineFrame(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<System.Windows.Point> points, int frameIndex = -1)
+        public IFrame AddPolylineFrame(LayoutFrameProperties layoutFrameProperties, List<Point> points, int frameIndex = -1)
         {
             IFrame polylineFrame = null;
             if (CurrentPage != null)
@@ -104,7 +112,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 polylineFrame = CurrentPage.AddPolylineFrame(layoutFrameProperties, points, frameIndex);
                 if (polylineFrame != null)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
 
@@ -117,9 +125,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="layoutFrameProperties">Frame Properties</param>
         /// <param name="polylines">List of polylines. Each polyline constructed of points.</param>
         /// <returns>Of Frame</returns>
-        public System.Collections.Generic.List<IFrame> AddPolylineFrames(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<System.Collections.Generic.List<System.Windows.Point>> polylines)
+        public List<IFrame> AddPolylineFrames(LayoutFrameProperties layoutFrameProperties, List<List<Point>> polylines)
         {
-            var frames = new System.Collections.Generic.List<IFrame>();
+            var frames = new List<IFrame>();
 
             // CurrentPage is read once so every frame in a multi-add goes to the same page. A null
             // polylines list throws only when a page is current, because the page check runs
@@ -134,7 +142,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 }
                 else
                 {
-                    var group = new TeltaTro.MelsaNex.UndoRedo.UndoRedoActionGroup(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrames);
+                    var group = new UndoRedoActionGroup(Resource.Layout_Action_AddShapeFrames);
                     foreach (var polyline in polylines)
                     {
                         // These adds call the page directly and record no undo entry per frame;
@@ -150,7 +158,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                                 ValidFrameInsertionIndex(),
                                 PageIndex,
                                 UndoRedo.DesignerItemUndoRedoAction.UndoAction.Add,
-                                TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame));
+                                Resource.Layout_Action_AddShapeFrame));
                         }
                     }
 
@@ -167,7 +175,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Adds a closed shape frame, with the following points.
         /// </summary>
         /// <returns>Frame that was added to the layout.</returns>
-        public IFrame AddPolygonFrame(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<System.Windows.Point> points, int frameIndex = -1)
+        public IFrame AddPolygonFrame(LayoutFrameProperties layoutFrameProperties, List<Point> points, int frameIndex = -1)
         {
             IFrame polygonIFrame = null;
             if (CurrentPage != null)
@@ -175,7 +183,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 polygonIFrame = CurrentPage.AddPolygonFrame(layoutFrameProperties, points, frameIndex);
                 if (polygonIFrame != null)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
             return polygonIFrame;
@@ -187,9 +195,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="layoutFrameProperties">Frame Properties</param>
         /// <param name="polygons">List of polygons. Each polygon constructed of points.</param>
         /// <returns>Of Frame</returns>
-        public System.Collections.Generic.List<IFrame> AddPolygonFrames(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<System.Collections.Generic.List<System.Windows.Point>> polygons)
+        public List<IFrame> AddPolygonFrames(LayoutFrameProperties layoutFrameProperties, List<List<Point>> polygons)
         {
-            var frames = new System.Collections.Generic.List<IFrame>();
+            var frames = new List<IFrame>();
 
             var currentPage = CurrentPage;
             if (null != currentPage && polygons.Count > 0)
@@ -201,7 +209,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 }
                 else
                 {
-                    var group = new TeltaTro.MelsaNex.UndoRedo.UndoRedoActionGroup(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrames);
+                    var group = new UndoRedoActionGroup(Resource.Layout_Action_AddShapeFrames);
                     foreach (var polygon in polygons)
                     {
                         // Frames added here record no undo entry of their own; the group collects
@@ -214,7 +222,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                                 ValidFrameInsertionIndex(),
                                 PageIndex,
                                 UndoRedo.DesignerItemUndoRedoAction.UndoAction.Add,
-                                TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame));
+                                Resource.Layout_Action_AddShapeFrame));
                         }
                     }
                     // Pushed as one undo step, even when every add failed.
@@ -241,7 +249,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 roundRectangleIFrame = CurrentPage.AddRoundedRectangleFrame(radiusX, radiusY, layoutFrameProperties, frameIndex);
                 if (roundRectangleIFrame != null)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
             return roundRectangleIFrame;
@@ -259,7 +267,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 lineIFrame = CurrentPage.AddLineFrame(x1, y1, x2, y2, layoutFrameProperties, frameIndex);
                 if (lineIFrame != null)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddShapeFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddShapeFrame, frameIndex);
                 }
             }
 
@@ -280,7 +288,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 added = CurrentPage.AddSymbolFrame(symbolFrame, layoutFrameProperties, frameIndex);
                 if (added)
                 {
-                    AddFrameToUndoRedoStack(TeltaTro.MelsaNex.Controls.Layout.Properties.Resource.Layout_Action_AddSymbolFrame, frameIndex);
+                    AddFrameToUndoRedoStack(Resource.Layout_Action_AddSymbolFrame, frameIndex);
                 }
             }
             return added;
@@ -291,7 +299,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Gets the command which rotates a selected frame.
         /// </summary>
         /// <value>The command to set rotate a frame.</value>
-        public System.Windows.Input.ICommand RotateFrameCommand
+        public ICommand RotateFrameCommand
         {
             get
             {
@@ -333,7 +341,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Gets the command which undoes the last action
         /// </summary>
         /// <value>The command to execute to undo the last action</value>
-        public System.Windows.Input.ICommand UndoCommand
+        public ICommand UndoCommand
         {
             get
             {
@@ -360,7 +368,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             {
                 frameWithTextFocus.PerformUndo();
             }
-            else if (System.Windows.Input.Keyboard.FocusedElement is System.Windows.Controls.TextBox txtBox)
+            else if (Keyboard.FocusedElement is TextBox txtBox)
             {
                 txtBox.Undo();
             }
@@ -390,7 +398,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         private static BasicFrameControl GetFrameWithUndoFocus()
         {
-            if (!(System.Windows.Input.Keyboard.FocusedElement is System.Windows.Controls.TextBox txtBox))
+            if (!(Keyboard.FocusedElement is TextBox txtBox))
             {
                 return null;
             }
@@ -404,7 +412,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Gets the command which redoes the last undone action
         /// </summary>
         /// <value>The command to execute to redo the last undone action</value>
-        public System.Windows.Input.ICommand RedoCommand
+        public ICommand RedoCommand
         {
             get
             {
@@ -429,7 +437,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             {
                 frameWithTextFocus.PerformRedo();
             }
-            else if (System.Windows.Input.Keyboard.FocusedElement is System.Windows.Controls.TextBox txtBox)
+            else if (Keyboard.FocusedElement is TextBox txtBox)
             {
                 txtBox.Redo();
             }
@@ -457,7 +465,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         {
             get
             {
-                System.ComponentModel.ICollectionView collView = LayoutPagesView;
+                ICollectionView collView = LayoutPagesView;
                 // With no view this reports page 1. With a view whose CurrentPosition is -1 it
                 // reports 0, which makes PageIndex -1, the "no pages" value.
                 return (null != collView) ? (collView.CurrentPosition + 1) : 1;
@@ -475,7 +483,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     // Before leaving, refresh the layout and thumbnail of the page being left, but
                     // only when InitializeMapperFrames reports true.
-                    TeltaTro.MelsaNex.Controls.Layout.LayoutPage currentPage = CurrentPage;
+                    LayoutPage currentPage = CurrentPage;
                     if (currentPage != null && currentPage.InitializeMapperFrames())
                     {
                         currentPage.UpdatePageLayout();
@@ -646,7 +654,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             if (LayoutPages.Count > 1 && !UserSizedThumbnailColumn)
             {
                 // Auto width lets the column size itself to the thumbnails' content.
-                ThumbnailColumnWidth = new System.Windows.GridLength(0, System.Windows.GridUnitType.Auto);
+                ThumbnailColumnWidth = new GridLength(0, GridUnitType.Auto);
             }
         }
 
@@ -702,10 +710,10 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Gets the update area for the page.
         /// </summary>
         /// <param name="canvasRect">Update region.</param>
-        public void GetCanvasRect(out System.Windows.Rect canvasRect)
+        public void GetCanvasRect(out Rect canvasRect)
         {
             // With no current page the result is a default Rect (0,0,0,0).
-            canvasRect = new System.Windows.Rect();
+            canvasRect = new Rect();
 
             if (CurrentPage != null)
             {
@@ -725,8 +733,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Handles the SelectionChanged event of the PageSelector control.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="System.Windows.Controls.SelectionChangedEventArgs"/> instance containing the event data.</param>
-        private void ThumbnailsSelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        /// <param name="e">The <see cref="SelectionChangedEventArgs"/> instance containing the event data.</param>
+        private void ThumbnailsSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Clicking can't leave the thumbnail list with nothing selected: if the item that lost
             // selection is still in the list, it is reselected. If it was removed from the list,
@@ -747,7 +755,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Thumbnail column width
         /// </summary>
-        public System.Windows.GridLength ThumbnailColumnWidth
+        public GridLength ThumbnailColumnWidth
         {
             get
             {
@@ -779,7 +787,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         /// <param name="sender">Object that sent the event.</param>
         /// <param name="e">Event.</param>
-        private void GridSplitterDragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
+        private void GridSplitterDragCompleted(object sender, DragCompletedEventArgs e)
         {
             // Set once the user drags the splitter, so automatic column sizing is no longer
             // applied.
@@ -790,8 +798,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Handles a page navigation button click event.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
-        /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
-        private void PageNavigationClick(object sender, System.Windows.RoutedEventArgs e)
+        /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
+        private void PageNavigationClick(object sender, RoutedEventArgs e)
         {
             StartFocusTimer();
         }
@@ -847,7 +855,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// Adds the action to the undo action stack
         /// </summary>
         /// <param name="action"></param>
-        private void AddActionToUndoStack(MelsaNex.UndoRedo.IUndoRedoAction action)
+        private void AddActionToUndoStack(IUndoRedoAction action)
         {
             // The enabled state is refreshed after every push so undo and redo buttons match the
             // stack.
@@ -875,7 +883,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         public bool IsPageRemovalInteractive { get; set; }
 
-        private void DeletePageButtonPreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void DeletePageButtonPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
             // Marks page removal as started by the user pressing the delete button.
             IsPageRemovalInteractive = true;
@@ -890,13 +898,13 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             return true;
         }
 
-        public bool FrameRemovalInvalidatesUndoStack(System.Collections.Generic.List<int> list)
+        public bool FrameRemovalInvalidatesUndoStack(List<int> list)
         {
             if (list != null)
             {
                 foreach (int i in list)
                 {
-                    TeltaTro.MelsaNex.Controls.DesignerItem frame = GetDesignerItem(i, PageIndex);
+                    DesignerItem frame = GetDesignerItem(i, PageIndex);
                     if (frame != null)
                     {
                         IFrame iframe = frame.Content as IFrame;
@@ -916,7 +924,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             {
                 // With no index list the current selection is checked instead, and here custom
                 // frame controls get no exemption. A null selection returns false.
-                System.Collections.Generic.List<TeltaTro.MelsaNex.Controls.DesignerItem> selectedItems = GetAllSelectedItems();
+                List<DesignerItem> selectedItems = GetAllSelectedItems();
                 if (selectedItems == null)
                 {
                     return false;
@@ -1070,7 +1078,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// UpdateUndoButtons is turned back on only here, and only when the item's content is a
         /// text frame. A null item does nothing.
         /// </summary>
-        private void RestoreTextEditing(System.Windows.Controls.ContentControl designerItem)
+        private void RestoreTextEditing(ContentControl designerItem)
         {
             ITextFrameControl text = designerItem?.Content as ITextFrameControl;
             if (text != null)

@@ -308,7 +308,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="layoutFrameProperties">On exit, if the item is found, this structure will
         /// be filled with the frame's properties.</param>
         /// <returns>False if the item's properties can't be found.</returns>
-        public bool GetItemProperties(TeltaTro.MelsaNex.Controls.DesignerItem designerItem, out LayoutFrameProperties layoutFrameProperties)
+        public bool GetItemProperties(DesignerItem designerItem, out LayoutFrameProperties layoutFrameProperties)
         {
             // The properties object is created before any check. The out value is therefore never
             // null, even when false is returned.
@@ -411,7 +411,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="designerItem">The designeritem</param>
         /// <param name="symbolProperties">SymbolProperties filled on exit</param>
         /// <returns>False if the item's properties can't be found.</returns>
-        public bool GetItemSymbolProperties(TeltaTro.MelsaNex.Controls.DesignerItem designerItem,
+        public bool GetItemSymbolProperties(DesignerItem designerItem,
             out SymbolProperties symbolProperties)
         {
             // Null here together with a true result means the item is not a symbol. A false result
@@ -470,7 +470,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <param name="designerItem">The designeritem containing this item</param>
         /// <param name="layoutFrameProperties">If NOT empty (not null), this method will use these properties to set Item's properties.</param>        
         /// <returns>False if the item can't be found, layoutFrameProperties is null or nothing changed</returns>
-        public bool SetItemProperties(TeltaTro.MelsaNex.Controls.DesignerItem designerItem, LayoutFrameProperties layoutFrameProperties,
+        public bool SetItemProperties(DesignerItem designerItem, LayoutFrameProperties layoutFrameProperties,
             bool addToUndoRedoStack)
         {
             // A missing page, item or property set is reported as "nothing changed".
@@ -622,7 +622,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 var designerItem = GetDesignerItem(itemNum, layoutPageIndex);
                 // A string is produced only for IFrame content whose properties could be read.
                 // Otherwise the result is null.
-                if (designerItem?.Content is TeltaTro.MelsaNex.Controls.IFrame frame
+                if (designerItem?.Content is IFrame frame
                     && GetItemProperties(designerItem, out LayoutFrameProperties layoutFrameProperties)
                     && layoutFrameProperties != null)
                 {

@@ -376,9 +376,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             // With Ctrl or Shift held, an unselected frame is first added to the selection, so
             // edit mode starts with a multi-selection.
-            if ((System.Windows.Input.Keyboard.Modifiers &
-                 (System.Windows.Input.ModifierKeys.Control | System.Windows.Input.ModifierKeys.Shift)) !=
-                System.Windows.Input.ModifierKeys.None && !designerItem.IsSelected)
+            if ((Keyboard.Modifiers &
+                 (ModifierKeys.Control | ModifierKeys.Shift)) !=
+                ModifierKeys.None && !designerItem.IsSelected)
             {
                 LayoutCanvas.AddDesignerItemToSelection(designerItem);
             }
@@ -1913,8 +1913,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 // The next-frame position restarts only when the scroll position moved more than
                 // 0.1 px since the last call. Otherwise frames keep stepping on from the previous
                 // one even when it is off screen.
-                if ((System.Math.Abs(_latestHorizOffset - LayoutScrollViewer.HorizontalOffset) > .1) ||
-                    (System.Math.Abs(_latestVertOffset - LayoutScrollViewer.VerticalOffset) > .1))
+                if ((Math.Abs(_latestHorizOffset - LayoutScrollViewer.HorizontalOffset) > .1) ||
+                    (Math.Abs(_latestVertOffset - LayoutScrollViewer.VerticalOffset) > .1))
                 {
                     // A zero scale falls back to 1 so the division below cannot fail.
                     double zoom = !WpfHelper.DoublesEqual(Scale, 0) ? Scale : 1.0;
@@ -3067,9 +3067,9 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 {
                     // Each spacing found sets its flag, so mixed selections set several. Anything
                     // other than Single or Double counts as 1.5.
-                    if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.Layout.LineSpacing.Single)
+                    if (textFrameControl.LineSpacing == LineSpacing.Single)
                         bOne = 1;
-                    else if (textFrameControl.LineSpacing == TeltaTro.MelsaNex.Controls.Layout.LineSpacing.Double)
+                    else if (textFrameControl.LineSpacing == LineSpacing.Double)
                         bTwo = 1;
                     else
                         bOnePointFive = 1;
@@ -4173,7 +4173,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <returns>
         /// The new shape frame if success, otherwise null.
         /// </returns>
-        public IFrame AddPolylineFrame(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<Point> points, int frameIndex = -1)
+        public IFrame AddPolylineFrame(LayoutFrameProperties layoutFrameProperties, List<Point> points, int frameIndex = -1)
         {
             IFrame shapeFrame = null;
             try
@@ -4200,7 +4200,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <returns>
         /// The new shape frame if success, otherwise null.
         /// </returns>
-        public IFrame AddPolygonFrame(LayoutFrameProperties layoutFrameProperties, System.Collections.Generic.List<Point> points, int frameIndex = -1)
+        public IFrame AddPolygonFrame(LayoutFrameProperties layoutFrameProperties, List<Point> points, int frameIndex = -1)
         {
             IFrame shapeFrame = null;
             try

@@ -275,16 +275,16 @@ namespace TeltaTro.MelsaNex.Controls.Layout {
 
             // The frame's position on the designer canvas is where the points are placed in page
             // coordinates.
-            var l = System.Windows.Controls.Canvas.GetLeft(HostingDesignerItem);
-            var t = System.Windows.Controls.Canvas.GetTop(HostingDesignerItem);
+            var left = Canvas.GetLeft(HostingDesignerItem);
+            var top = Canvas.GetTop(HostingDesignerItem);
 
             // we want to add half the thickness in because we want to save the original dimensions of the frame, not including thickness
-            var largestThickness = CanvasShape.LargestThickness / 2.0;
+            var halfThickness = CanvasShape.LargestThickness / 2.0;
 
             // Half the stroke is added back because the frame's bounds extend half a stroke beyond
             // the geometry. Example: a frame at left 10 with a 4 px stroke places the geometry's
             // left edge at 12.
-            var pointCollection = CanvasPolylineShape.GetPointCollectionFromShape(CanvasShape.Shape, l + largestThickness, t + largestThickness, CanvasShape.ScaleTranslateTransform);
+            var pointCollection = CanvasPolylineShape.GetPointCollectionFromShape(CanvasShape.Shape, left + halfThickness, top + halfThickness, CanvasShape.ScaleTranslateTransform);
 
             return pointCollection;
         }
