@@ -1023,7 +1023,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// </summary>
         public void AddHorizontalGuideline()
         {
-            ExecuteAddHorizontalGuidelineGuideline(null);
+            ExecuteAddHorizontalGuideline(null);
         }
 
         /// <summary>

@@ -270,7 +270,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 // Picks the standard entry nearest 25 canvas pixels and returns that entry's size
                 // in inches. At 96 pixels per inch, an entry of exactly 25 pixels would give about
                 // 0.26 inch.
-                int gridIndex = GridSizeHelper.GetClosestGridSizeIndex(25.0, GridUnit);
+                int gridIndex = GridSizeHelper.GetClosestGridSizeIndex(_initialGridSize, GridUnit);
                 return WpfHelper.WpfPixelsToInches(GridSizeHelper.GetGridSize(GridUnit, gridIndex));
             }
         }
@@ -1030,7 +1030,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             get
             {
                 return _addVerticalGuidelineCommand ??
-                    (_addVerticalGuidelineCommand = new RelayCommand(ExecuteAddVerticalGuideline, CanExecuteAddVerticalGuidelines));
+                    (_addVerticalGuidelineCommand = new RelayCommand(ExecuteAddVerticalGuideline, CanExecuteAddVerticalGuideline));
             }
         }
 
@@ -1044,7 +1044,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             }
         }
 
-        private bool CanExecuteAddVerticalGuidelines(object o)
+        private bool CanExecuteAddVerticalGuideline(object o)
         {
             // Guidelines can be added only while they are visible.
             return CurrentPage != null && CurrentPage.GuidelinesAreVisible;
@@ -1055,11 +1055,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             get
             {
                 return _addHorizontalGuidelineCommand ??
-                    (_addHorizontalGuidelineCommand = new RelayCommand(ExecuteAddHorizontalGuidelineGuideline, CanExecuteAddHorizontalGuideline));
+                    (_addHorizontalGuidelineCommand = new RelayCommand(ExecuteAddHorizontalGuideline, CanExecuteAddHorizontalGuideline));
             }
         }
 
-        private void ExecuteAddHorizontalGuidelineGuideline(object o)
+        private void ExecuteAddHorizontalGuideline(object o)
         {
             if (CurrentPage != null)
             {

@@ -2243,11 +2243,11 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                         // Focus goes to the parent layout control after each deactivation.
                         testFrame.Active = false;
 
-                        var layoutControlControl =
+                        var layoutControl =
                             MiVisualTreeHelper.FindParent<LayoutControl>(LayoutScrollViewer);
-                        if (layoutControlControl != null)
+                        if (layoutControl != null)
                         {
-                            Keyboard.Focus(layoutControlControl);
+                            Keyboard.Focus(layoutControl);
                         }
                     }
 
