@@ -342,21 +342,21 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 				// need the BitmapFrame for the pixel format.
 				using (var fileStream = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 				{
-					var bf = BitmapFrame.Create(fileStream);
+					var bitmapFrame = BitmapFrame.Create(fileStream);
 					// Only these four alpha formats count as transparent; any other format, such
 					// as Bgr32, is treated as opaque.
-					IsTransparent = (bf.Format == PixelFormats.Bgra32 ||
-						 bf.Format == PixelFormats.Pbgra32 ||
-						 bf.Format == PixelFormats.Prgba64 ||
-						 bf.Format == PixelFormats.Prgba128Float);
-					IsTiffImage = bf.Decoder is TiffBitmapDecoder;
-					_framePixelDimensions = new Size(bf.PixelWidth, bf.PixelHeight);
+					IsTransparent = (bitmapFrame.Format == PixelFormats.Bgra32 ||
+						 bitmapFrame.Format == PixelFormats.Pbgra32 ||
+						 bitmapFrame.Format == PixelFormats.Prgba64 ||
+						 bitmapFrame.Format == PixelFormats.Prgba128Float);
+					IsTiffImage = bitmapFrame.Decoder is TiffBitmapDecoder;
+					_framePixelDimensions = new Size(bitmapFrame.PixelWidth, bitmapFrame.PixelHeight);
 					// in theory dpi should be calculated this way, but some renderers might do the
 					// dpi calculation differently. Also, color management may be performed to which we
 					// don't have access at this stage hence, these dpi values may not be correct on a print
-					_frameDpi.X = bf.DpiX <= 1 && bf.PixelWidth > 0 ? bf.Width / bf.PixelWidth : bf.DpiX;
-					_frameDpi.Y = bf.DpiY <= 1 && bf.PixelHeight > 0 ? bf.Height / bf.PixelHeight : bf.DpiY;
-					ValidateMaxDimensions(bf);
+					_frameDpi.X = bitmapFrame.DpiX <= 1 && bitmapFrame.PixelWidth > 0 ? bitmapFrame.Width / bitmapFrame.PixelWidth : bitmapFrame.DpiX;
+					_frameDpi.Y = bitmapFrame.DpiY <= 1 && bitmapFrame.PixelHeight > 0 ? bitmapFrame.Height / bitmapFrame.PixelHeight : bitmapFrame.DpiY;
+					ValidateMaxDimensions(bitmapFrame);
 				}
 			}
 			catch (Exception ex)

@@ -12,7 +12,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Export the contents of the target layout control to the export window
         /// </summary>
-        /// <param name="layoutView">The active MIDesignerControl layout canvas</param>
+        /// <param name="layoutView">The active layout view (a LayoutControl)</param>
         /// <param name="exportWindow">Window handle to write bitmap data to</param>
         /// <param name="rectUpdate">A rectangle of the bitmap window that has been updated</param>
         /// <param name="resX">Horizontal resolution in pixels/inch</param>

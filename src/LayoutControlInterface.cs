@@ -289,7 +289,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Get item properties.
         /// </summary>
-        /// <param name="itemNum">Item number in this CCML Canvas.Children array.</param>
+        /// <param name="itemNum">Item number in this LayoutCanvas.Children array.</param>
         /// <param name="layoutFrameProperties">On exit, if the item is found, this structure will
         /// be filled with the frame's properties.</param>
         /// <returns>False if the item's properties can't be found.</returns>
@@ -393,7 +393,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// If the item number is for a Symbol, returns the symbolProperties of the Symbol.
         /// </summary>
-        /// <param name="itemNum">Item number in this data-windows CCML canvas
+        /// <param name="itemNum">Item number in this data-windows layout canvas
         /// children array.</param>
         /// <param name="layoutPageIndex">The container view.</param>
         /// <param name="symbolProperties">The properties.</param>
@@ -453,7 +453,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Set item properties.
         /// </summary>
-        /// <param name="itemNum">Item number in this page's CCML Canvas.Children array.</param>
+        /// <param name="itemNum">Item number in this page's LayoutCanvas.Children array.</param>
         /// <param name="layoutFrameProperties">If NOT empty (not null), this method will use these properties to set Item's properties.</param>        
         /// <returns>False if the item can't be found, layoutFrameProperties is null or nothing changed</returns>
         public bool SetItemProperties(int itemNum, int layoutPageIndex,

@@ -15,7 +15,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
         /// <summary>
         /// Print the contents of the target layout control to the print window
         /// </summary>
-        /// <param name="layoutView">Active MIDesignerControl layout</param>
+        /// <param name="layoutView">Active layout view (a LayoutControl)</param>
         /// <param name="layoutPageIndex">Index of the layout page to print</param>
         /// <param name="printWindow">Window handle to write bitmap data to</param>
         /// <param name="rectUpdate">A rectangle of the bitmap window that has been updated</param>

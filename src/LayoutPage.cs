@@ -2196,8 +2196,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
             {
                 for (int i = 0; i < LayoutCanvas.Children.Count; i++)
                 {
-                    DesignerItem designersItem = GetDesignerItem(i);
-                    IActivatableFrame testFrame = designersItem?.Content as IActivatableFrame;
+                    DesignerItem designerItem = GetDesignerItem(i);
+                    IActivatableFrame testFrame = designerItem?.Content as IActivatableFrame;
                     if (testFrame != null && testFrame.Active)
                     {
                         iFrame = testFrame;
@@ -2288,8 +2288,8 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
         public string GetItemUniqueId(int itemNum)
         {
-            DesignerItem designeritem = GetDesignerItem(itemNum);
-            return (designeritem?.Content as IFrame)?.UniqueFrameId;
+            DesignerItem designerItem = GetDesignerItem(itemNum);
+            return (designerItem?.Content as IFrame)?.UniqueFrameId;
         }
 
         public string GetItemMetadataValue(int itemNum, string key)
