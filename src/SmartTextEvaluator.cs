@@ -71,7 +71,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 			/// </summary>
 			private static Dictionary<string, Alias> _newDictionary => new Dictionary<string, Alias>(_stringComparer);
 
-			private const string _tempAliasStream = @"<?xml version = ""1.0"" encoding = ""utf-8""?>
+			private const string _predefinedAliasesXml = @"<?xml version = ""1.0"" encoding = ""utf-8""?>
 				<MI_SmartText_Aliases xmlns:xsi = ""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd = ""http://www.w3.org/2001/XMLSchema"">
 					<Alias name = ""Date"" description = ""Default date format."">FormatDate$(CurDate())</Alias>
 					<Alias name = ""Time"" description = ""Displays hours, minutes and AM/PM."">FormatTime$(CurTime(), ""h:mm tt"")</Alias>
@@ -97,7 +97,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 			{
 				// An XML root with no Alias elements yields null, which becomes an empty
 				// dictionary.
-				_dictionary = LoadFromXmlString(_tempAliasStream) ?? _newDictionary;
+				_dictionary = LoadFromXmlString(_predefinedAliasesXml) ?? _newDictionary;
 			}
 
 			/// <summary>
