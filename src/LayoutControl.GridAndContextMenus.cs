@@ -130,7 +130,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
                 // names and winIds come back as parallel lists, and winIds[i] is the id for
                 // names[i].
                 Controller.GetFramableWindows(names, winIds, hasFrames, winType);
-                windows.AddRange(names.Select((t, i) => ConstructItem(t, winIds[i],
+                windows.AddRange(names.Select((caption, i) => ConstructItem(caption, winIds[i],
                     menuItemNamePrefix + "Window" + i, hasFrames)));
             }
             return windows;

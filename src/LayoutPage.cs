@@ -474,9 +474,7 @@ namespace TeltaTro.MelsaNex.Controls.Layout
 
             double leftMargin;
             double topMargin;
-            double rightMargin; // Not used for initialization
-            double bottomMargin; // Not used for initialization
-            GetPageMargins(out leftMargin, out topMargin, out rightMargin, out bottomMargin);
+            GetPageMargins(out leftMargin, out topMargin, out _, out _);
             _nextX = leftMargin;
             _nextY = topMargin;
         }
